@@ -1,3 +1,4 @@
+using Daldevel.FreeRDP.Wrapper;
 using Daldevel.RemoteConnections;
 using Foundation;
 using System;

@@ -1,0 +1,71 @@
+// Stand-in for Foundation's NSObject, its registration attributes and NSString.
+using System.Reflection;
+using AppKit;
+using ObjCRuntime;
+
+namespace Foundation
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class RegisterAttribute : Attribute
+    {
+        public RegisterAttribute(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor)]
+    public class ExportAttribute : Attribute
+    {
+        public ExportAttribute(string selector)
+        {
+            Selector = selector;
+        }
+
+        public string Selector { get; }
+    }
+
+    /// <summary>
+    /// Objects cross processes by reference, as distributed objects do on macOS.
+    /// </summary>
+    public class NSObject : MarshalByRefObject
+    {
+        public NSObject()
+        {
+        }
+
+        protected NSObject(NativeHandle handle)
+        {
+        }
+
+        // A vended object lives until its process ends, not for a remoting lease.
+        public override object InitializeLifetimeService() => null;
+
+        public void InvokeOnMainThread(Action action) => NSApplication.RunOnMainLoop(action);
+
+        internal object PerformSelector(Selector selector, object argument)
+        {
+            var method = GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .First(m => m.GetCustomAttribute<ExportAttribute>()?.Selector == selector.Name);
+            return method.Invoke(this, new[] { argument });
+        }
+    }
+
+    public class NSString : NSObject
+    {
+        readonly string value;
+
+        public NSString(string value)
+        {
+            this.value = value;
+        }
+
+        public override string ToString() => value;
+
+        public override bool Equals(object obj) => obj is NSString && obj.ToString() == value;
+
+        public override int GetHashCode() => value.GetHashCode();
+    }
+}
