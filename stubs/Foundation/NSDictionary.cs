@@ -5,7 +5,13 @@ namespace Foundation
     {
         protected readonly Dictionary<NSObject, NSObject> items = new Dictionary<NSObject, NSObject>();
 
+        public int Count => items.Count;
+
         public NSObject ObjectForKey(NSObject key) => items.TryGetValue(key, out var value) ? value : null;
+
+        public NSObject ValueForKey(NSString key) => ObjectForKey(key);
+
+        public bool ContainsKey(NSString key) => items.ContainsKey(key);
 
         public NSObject this[string key] => ObjectForKey(new NSString(key));
     }

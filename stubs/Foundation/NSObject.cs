@@ -62,6 +62,8 @@ namespace Foundation
             this.value = value;
         }
 
+        public static implicit operator NSString(string value) => new NSString(value);
+
         public override string ToString() => value;
 
         public override bool Equals(object obj) => obj is NSString && obj.ToString() == value;

@@ -65,7 +65,7 @@ public class BatchActionCustomAppleScript : BaseBatchAction
         // security; the check runs once in Setup, not per entry.
         if (!ConnectionManager.DataSource.Context.IsAdministrator && (IsPasswordEditCommand(parameter.Script) || IsGroupEditCommand(parameter.Script) || IsSecurityEditCommand(parameter.Script)))
         {
-            UIManager.ShowWarningMessage(Properties.MsgResources.ScriptContainsUnsafeCode);
+            Kernel.UIService.ShowWarningMessage(Properties.MsgResources.ScriptContainsUnsafeCode);
             return null;
         }
 

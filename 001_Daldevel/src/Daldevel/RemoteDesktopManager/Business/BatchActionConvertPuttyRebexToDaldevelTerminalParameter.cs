@@ -1,0 +1,14 @@
+namespace Daldevel.RemoteDesktopManager.Business;
+
+public enum BatchActionDaldevelTerminalConnectionType
+{
+    Auto,
+    Local,
+    SSHShell,
+    Telnet
+}
+
+public class BatchActionConvertPuttyRebexToDaldevelTerminalParameter : BatchActionParameter
+{
+    public BatchActionDaldevelTerminalConnectionType ConnectionType { get; set; }
+}

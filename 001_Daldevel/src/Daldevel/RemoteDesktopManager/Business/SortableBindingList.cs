@@ -1,0 +1,7 @@
+using System.ComponentModel;
+
+namespace Daldevel.RemoteDesktopManager.Business;
+
+public class SortableBindingList<T> : BindingList<T>
+{
+}

@@ -1,0 +1,21 @@
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Managers;
+
+namespace Daldevel.RemoteDesktopManager.Forms
+{
+    /// <summary>
+    /// The main window: the entry list of the current data source.
+    /// </summary>
+    public class FrmMain
+    {
+        public List<Connection> Connections { get; private set; } = [];
+
+        /// <summary>
+        /// Reloads the entry list; the list is always reloaded whole.
+        /// </summary>
+        public void RefreshView(bool fullRefresh)
+        {
+            Connections = ConnectionManager.DataSource?.LoadConnections() ?? [];
+        }
+    }
+}

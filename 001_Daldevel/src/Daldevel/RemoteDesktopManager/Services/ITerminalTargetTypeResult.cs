@@ -1,0 +1,10 @@
+using Daldevel.RemoteDesktopManager.Business;
+
+namespace Daldevel.RemoteDesktopManager.Services;
+
+public interface ITerminalTargetTypeResult
+{
+    bool Canceled { get; }
+
+    BatchActionDaldevelTerminalConnectionType TargetType { get; }
+}
