@@ -1,9 +1,11 @@
 // Stand-in for AppKit's NSApplication and NSApplicationDelegate: Main creates the entry assembly's
 // "AppDelegate", tells it that launching finished, and runs a main loop of queued calls until
-// Terminate or Ctrl-C.
+// Terminate, Ctrl-C or SIGTERM.
 using System.Collections.Concurrent;
 using System.Reflection;
 using Foundation;
+using Mono.Unix;
+using Mono.Unix.Native;
 using ObjCRuntime;
 
 namespace AppKit
@@ -23,10 +25,13 @@ namespace AppKit
     {
         static readonly BlockingCollection<Action> mainQueue = new BlockingCollection<Action>();
         static int mainThreadId;
+        static bool running;
 
         public static NSApplication SharedApplication { get; } = new NSApplication();
 
         public NSApplicationDelegate Delegate { get; set; }
+
+        public NSAppearance Appearance { get; set; }
 
         public static void Init()
         {
@@ -37,11 +42,14 @@ namespace AppKit
         {
             var type = Assembly.GetEntryAssembly().GetTypes().First(t => t.GetCustomAttribute<RegisterAttribute>()?.Name == "AppDelegate");
             SharedApplication.Delegate = (NSApplicationDelegate)Activator.CreateInstance(type);
-            Console.CancelKeyPress += (sender, e) =>
+            // Ctrl-C and a plain kill terminate the application as its Quit menu would.
+            var signals = new[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM) };
+            new Thread(() =>
             {
-                e.Cancel = true;
+                UnixSignal.WaitAny(signals);
                 SharedApplication.Terminate(null);
-            };
+            }) { IsBackground = true }.Start();
+            running = true;
             SharedApplication.Delegate.DidFinishLaunching(new NSNotification("NSApplicationDidFinishLaunchingNotification", null));
             foreach (var action in mainQueue.GetConsumingEnumerable())
             {
@@ -49,9 +57,12 @@ namespace AppKit
             }
         }
 
+        /// <summary>
+        /// Without a running main loop (a library, a test), the action runs on the calling thread.
+        /// </summary>
         internal static void RunOnMainLoop(Action action)
         {
-            if (Environment.CurrentManagedThreadId == mainThreadId)
+            if (!running || Environment.CurrentManagedThreadId == mainThreadId)
             {
                 action();
             }
@@ -69,6 +80,21 @@ namespace AppKit
                 Environment.Exit(0);
             });
         }
+    }
+
+    public class NSAppearance : NSObject
+    {
+        public const string NameAqua = "NSAppearanceNameAqua";
+        public const string NameDarkAqua = "NSAppearanceNameDarkAqua";
+
+        NSAppearance(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+
+        public static NSAppearance GetAppearance(string name) => new NSAppearance(name);
     }
 
     public class NSViewController : NSObject

@@ -1,4 +1,8 @@
-// Stand-in for Foundation's NSDictionary and NSMutableDictionary: an in-memory map of NSObjects.
+// Stand-in for Foundation's NSDictionary and NSMutableDictionary: an in-memory map of NSObjects,
+// read from XML property-list files.
+using System.Xml;
+using System.Xml.Linq;
+
 namespace Foundation
 {
     public class NSDictionary : NSObject
@@ -14,6 +18,45 @@ namespace Foundation
         public bool ContainsKey(NSString key) => items.ContainsKey(key);
 
         public NSObject this[string key] => ObjectForKey(new NSString(key));
+
+        public static NSDictionary FromObjectAndKey(NSObject obj, NSObject key)
+        {
+            var dictionary = new NSDictionary();
+            dictionary.items[key] = obj;
+            return dictionary;
+        }
+
+        public static NSDictionary FromFile(string path)
+        {
+            if (!File.Exists(path))
+            {
+                return null;
+            }
+            using var reader = XmlReader.Create(path, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore });
+            return (NSDictionary)FromPropertyList(XDocument.Load(reader).Root.Element("dict"));
+        }
+
+        static NSObject FromPropertyList(XElement element)
+        {
+            switch (element.Name.LocalName)
+            {
+                case "dict":
+                    var dictionary = new NSDictionary();
+                    var elements = element.Elements().ToList();
+                    for (var i = 0; i + 1 < elements.Count; i += 2)
+                    {
+                        dictionary.items[new NSString(elements[i].Value)] = FromPropertyList(elements[i + 1]);
+                    }
+                    return dictionary;
+                case "integer":
+                    return NSNumber.FromInt64(long.Parse(element.Value));
+                case "true":
+                case "false":
+                    return NSNumber.FromBoolean(element.Name.LocalName == "true");
+                default:
+                    return new NSString(element.Value);
+            }
+        }
     }
 
     public class NSMutableDictionary : NSDictionary

@@ -62,7 +62,14 @@ namespace Foundation
             this.value = value;
         }
 
+        public NSString(NSData data, NSStringEncoding encoding)
+        {
+            value = System.Text.Encoding.UTF8.GetString(data.Bytes);
+        }
+
         public static implicit operator NSString(string value) => new NSString(value);
+
+        public static implicit operator string(NSString value) => value?.ToString();
 
         public override string ToString() => value;
 

@@ -2,6 +2,19 @@ using System.Drawing;
 
 namespace Daldevel.RemoteDesktopManager
 {
+    public enum ImageEffect
+    {
+        None
+    }
+
+    /// <summary>
+    /// The names of the application's vector images.
+    /// </summary>
+    public static class SvgNames
+    {
+        public const string ApplicationRDM = "ApplicationRDM";
+    }
+
     /// <summary>
     /// The application's images: there is no art, so each is a blank placeholder of its size.
     /// </summary>
@@ -23,5 +36,7 @@ namespace Daldevel.RemoteDesktopManager
         public static Image BatchActionDetectMacAddressesLarge => Large;
         public static Image MacroScriptAppleScriptSmall => Small;
         public static Image MacroScriptAppleScriptLarge => Large;
+
+        public static Image GetLargeImage(string svgName, ImageEffect? effect) => Large;
     }
 }

@@ -6,25 +6,16 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Reflection;
-using Daldevel;
-using Daldevel.RemoteDesktopManager.Business.SSH;
-using Daldevel.NetworkManagement;
 using Daldevel.Utils;
-using Daldevel.Resources;
 using System.Runtime.InteropServices;
 using System.Linq;
 using Daldevel.Business.BackupManagement;
 using Daldevel.Compression;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Business.Web;
-using Daldevel.RemoteDesktopManager.Business.Web.Dvls;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.Messaging;
 using Daldevel.Protocols;
-using Daldevel.Business.BusinessObjects;
-using Core.Managers.Fabric;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {

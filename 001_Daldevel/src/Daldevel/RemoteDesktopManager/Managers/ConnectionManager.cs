@@ -10,6 +10,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static BaseConnectionDataSource DataSource { get; set; }
 
+        public static DataSourceSettings DataSourceSettings => DataSource.Settings;
+
         /// <summary>
         /// The entry's host without a scheme, path or port.
         /// </summary>

@@ -134,7 +134,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     return OptionManager.IsDevelopmentComputerOverride == OptionManager.IsDevelopmentComputerOverrideValue.True;
                 }
 
-                return Environment.MachineName.Contains("DALDEVEL", StringComparison.OrdinalIgnoreCase);
+                return Environment.MachineName.IndexOf("DALDEVEL", StringComparison.OrdinalIgnoreCase) >= 0;
             }
         }
 

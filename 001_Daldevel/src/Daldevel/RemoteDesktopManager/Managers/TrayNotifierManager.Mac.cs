@@ -2,7 +2,6 @@ using AppKit;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 using Foundation;
-using WebKit;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
@@ -12,7 +11,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             if (action == NotificationAction.BuyNow)
             {
-                TrackingManager.OpenUrl(ApplicationService.Descriptor.WebSiteBuy, TrackingManager.CampaignTrial);
+                TrackingManager.OpenUrl(ApplicationManager.Descriptor.WebSiteBuy, TrackingManager.CampaignTrial);
             }
         }
 
@@ -30,7 +29,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (!RegistrationManager.IsTrial) return;
 
             var notification = new NSUserNotification();
-            notification.Title = ApplicationService.ApplicationName;
+            notification.Title = ApplicationManager.ApplicationName;
             notification.InformativeText = string.Format(MsgResources.TrialExpireInXDaysTrayNotifier, RegistrationManager.TrialRemainingDays);
             notification.HasActionButton = true;
             notification.ActionButtonTitle = UIResources.butBuy;

@@ -2,11 +2,25 @@ namespace Daldevel.RemoteDesktopManager.Properties
 {
     public static class UIResources
     {
+        public static string btnAbort => "Abort";
+        public static string btnAcceptOnce => "Accept Once";
+        public static string btnAcceptPermanently => "Accept Permanently";
         public static string btnCancel => "Cancel";
         public static string btnOK => "OK";
+        public static string butBuy => "Buy";
+        public static string butOpenSystemPreferences => "Open System Preferences";
+        public static string lblCertificateDetails => "Issuer: {0}\nExpires: {1}\nThumbprint: {2}";
+        public static string lblError => "Error";
         public static string lblEnterAppleScript => "Enter the AppleScript to run on each entry. The entry is in _connection.";
+        public static string lblMB => "MB";
+        public static string lblMemoryUsageValue => "{0} {1}";
+        public static string lblPassword => "Password";
+        public static string lblRunningSinceValue => "{0}";
         public static string lblSelectTerminalType => "Select the terminal type";
+        public static string lblUntrustedCertificate => "The certificate of {0} is not trusted.";
+        public static string lblValidation => "Validation";
         public static string lblWarning => "Warning";
+        public static string lblZipPassword => "Enter the password of the archive";
         public static string mnuAutomaticAutofillWeb => "Automatic Web Autofill";
         public static string mnuConvertITermToSsh => "Convert iTerm to Terminal";
         public static string mnuConvertPuttyRebexToDaldevelTerminal => "Convert Putty to Terminal";

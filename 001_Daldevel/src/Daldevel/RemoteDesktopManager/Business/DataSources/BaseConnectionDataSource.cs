@@ -1,3 +1,5 @@
+using System.Xml.Serialization;
+
 namespace Daldevel.RemoteDesktopManager.Business.DataSources;
 
 /// <summary>
@@ -22,6 +24,16 @@ public class BaseConnectionDataSource
     public string Name { get; set; }
 
     public DataSourceContext Context { get; set; } = new DataSourceContext();
+
+    public DataSourceSettings Settings { get; set; } = new DataSourceSettings();
+
+    [XmlIgnore]
+    public bool IsLogged { get; set; }
+
+    public void Logoff(bool force, bool silent)
+    {
+        IsLogged = false;
+    }
 
     public virtual List<Connection> LoadConnections()
     {

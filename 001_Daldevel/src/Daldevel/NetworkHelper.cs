@@ -1,0 +1,9 @@
+using System.Net.NetworkInformation;
+
+namespace Daldevel
+{
+    public static class NetworkHelper
+    {
+        public static bool IsInternetConnected => NetworkInterface.GetIsNetworkAvailable();
+    }
+}

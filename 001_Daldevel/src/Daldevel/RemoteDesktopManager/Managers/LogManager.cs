@@ -1,0 +1,36 @@
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+    /// <summary>
+    /// Writes the application's log file.
+    /// </summary>
+    public static class LogManager
+    {
+        public static void LogDebug(string message)
+        {
+            Write("DEBUG", message);
+        }
+
+        public static void LogError(object error)
+        {
+            Write("ERROR", error);
+        }
+
+        public static void LogSilentError(object error, bool report = false)
+        {
+            Write("ERROR", error);
+        }
+
+        public static void LogSilentErrorWithoutErrorHandling(Exception exception)
+        {
+            Write("ERROR", exception);
+        }
+
+        private static void Write(string level, object message)
+        {
+            lock (typeof(LogManager))
+            {
+                File.AppendAllText(FileManager.LogFileName, $"{DateTime.Now:o} {level} {message}{Environment.NewLine}");
+            }
+        }
+    }
+}

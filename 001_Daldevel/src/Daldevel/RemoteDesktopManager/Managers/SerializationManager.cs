@@ -1,0 +1,30 @@
+using System.Xml.Serialization;
+
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+    public static class SerializationManager
+    {
+        /// <summary>
+        /// With silent set, a missing or unreadable file gives the type's default instead of an
+        /// error.
+        /// </summary>
+        public static T LoadObjectFromFile<T>(string fileName, bool silent)
+        {
+            try
+            {
+                using var stream = File.OpenRead(fileName);
+                return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
+            }
+            catch (Exception) when (silent)
+            {
+                return default;
+            }
+        }
+
+        public static void SaveObjectToFile(string fileName, object value)
+        {
+            using var stream = File.Create(fileName);
+            new XmlSerializer(value.GetType()).Serialize(stream, value);
+        }
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for Foundation's NSUserNotification and NSUserNotificationCenter: a delivered notice is
+// printed and kept.
+using AppKit;
+
+namespace Foundation
+{
+    public class NSUserNotification : NSObject
+    {
+        public string Title { get; set; }
+
+        public string InformativeText { get; set; }
+
+        public bool HasActionButton { get; set; }
+
+        public string ActionButtonTitle { get; set; }
+
+        public NSDictionary UserInfo { get; set; }
+
+        public NSImage ContentImage { get; set; }
+    }
+
+    public class NSUserNotificationCenter : NSObject
+    {
+        public static NSUserNotificationCenter DefaultUserNotificationCenter { get; } = new NSUserNotificationCenter();
+
+        public List<NSUserNotification> DeliveredNotifications { get; } = new List<NSUserNotification>();
+
+        public void DeliverNotification(NSUserNotification notification)
+        {
+            Console.WriteLine("[notice] {0}: {1}{2}", notification.Title, notification.InformativeText, notification.HasActionButton ? " [" + notification.ActionButtonTitle + "]" : string.Empty);
+            DeliveredNotifications.Add(notification);
+        }
+    }
+}
