@@ -1,5 +1,5 @@
-// Stand-in for AppKit's NSRunningApplication and NSImage. The current application's architecture is
-// this process's real CPU type.
+// Stand-in for AppKit's NSRunningApplication and NSImage. The current application is this process, and
+// its architecture is this process's real CPU type.
 using System.Runtime.InteropServices;
 using Foundation;
 
@@ -11,6 +11,20 @@ namespace AppKit
         const long CpuTypeArm64 = 0x0100000C;
 
         public static NSRunningApplication CurrentApplication { get; } = new NSRunningApplication();
+
+        public bool Hidden { get; private set; }
+
+        /// <summary>
+        /// This process is the only running application of its bundle here.
+        /// </summary>
+        public static NSRunningApplication[] GetRunningApplications(string bundleIdentifier) =>
+            bundleIdentifier == NSBundle.MainBundle.BundleIdentifier ? [CurrentApplication] : [];
+
+        public bool Hide()
+        {
+            Hidden = true;
+            return true;
+        }
 
         public long ExecutableArchitecture => RuntimeInformation.ProcessArchitecture == Architecture.Arm64 ? CpuTypeArm64 : CpuTypeX86_64;
     }

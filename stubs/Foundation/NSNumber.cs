@@ -40,5 +40,9 @@ namespace Foundation
         }
 
         public byte[] Bytes { get; }
+
+        public static NSData FromString(string value) => new NSData(System.Text.Encoding.UTF8.GetBytes(value));
+
+        public override string ToString() => System.Text.Encoding.UTF8.GetString(Bytes);
     }
 }

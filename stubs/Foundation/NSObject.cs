@@ -67,6 +67,8 @@ namespace Foundation
             value = System.Text.Encoding.UTF8.GetString(data.Bytes);
         }
 
+        public static NSString FromData(NSData data, NSStringEncoding encoding) => data == null ? null : new NSString(data, encoding);
+
         public static implicit operator NSString(string value) => new NSString(value);
 
         public static implicit operator string(NSString value) => value?.ToString();

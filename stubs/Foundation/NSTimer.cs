@@ -15,6 +15,14 @@ namespace Foundation
 
         public static NSTimer CreateScheduledTimer(double seconds, Action<NSTimer> action) => new NSTimer(seconds, false, action);
 
-        public void Invalidate() => timer.Dispose();
+        public bool IsValid { get; private set; } = true;
+
+        public void Invalidate()
+        {
+            IsValid = false;
+            timer.Dispose();
+        }
+
+        public void Dispose() => timer.Dispose();
     }
 }

@@ -156,11 +156,11 @@ namespace Tests.RemoteDesktopManager
                 .Where(n => n.GetPhysicalAddress().GetAddressBytes().Any(b => b != 0))
                 .SelectMany(n => n.GetIPProperties().UnicastAddresses.Select(u => (n, u.Address)))
                 .First(p => p.Address.AddressFamily == AddressFamily.InterNetwork);
-            var arp = Path.Combine(folder, "arp");
+            var arp = Path.Combine(home, "arp");
             File.WriteAllText(arp, "#!/bin/sh\necho '? (192.0.2.77) at 02:00:00:00:00:77 [ether] on eth0'\n");
             Process.Start("chmod", "+x " + arp).WaitForExit();
             var path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
+            Environment.SetEnvironmentVariable("PATH", home + ":" + path);
             var entries = Save(new Connection { Host = own.Address.ToString() }, new Connection { Host = "192.0.2.77:3389" }, new Connection { Host = "192.0.2.78" });
 
             try

@@ -5,25 +5,18 @@ using Daldevel.RemoteDesktopManager.Managers;
 namespace Tests.RemoteDesktopManager
 {
     /// <summary>
-    /// A current XML data source in a folder of its own, with the console answering dialogs.
+    /// A current XML data source in the test's home, whose user may edit.
     /// </summary>
-    public abstract class DataSourceFixture : IDisposable
+    public abstract class DataSourceFixture : HomeFixture
     {
-        protected readonly string folder = Path.Combine(Path.GetTempPath(), "rdm-tests-" + Guid.NewGuid());
         protected readonly XmlConnectionDataSource dataSource;
-        protected readonly StringWriter output = new StringWriter();
 
         protected DataSourceFixture()
         {
-            Directory.CreateDirectory(folder);
-            dataSource = new XmlConnectionDataSource { Name = "Local", FileName = Path.Combine(folder, "connections.xml") };
+            dataSource = new XmlConnectionDataSource { Name = "Local", FileName = Path.Combine(home, "connections.xml") };
             dataSource.Context.AllowEdit = true;
             ConnectionManager.DataSource = dataSource;
-            Console.SetOut(output);
-            Answer("");
         }
-
-        protected static void Answer(string lines) => Console.SetIn(new StringReader(lines));
 
         protected Connection[] Save(params Connection[] connections)
         {
@@ -47,12 +40,6 @@ namespace Tests.RemoteDesktopManager
                 return null;
             }
             return connections.Where(c => action.CanExecute(c, parameter)).Select(c => action.Execute(c, parameter)).ToList();
-        }
-
-        public void Dispose()
-        {
-            Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
-            Directory.Delete(folder, true);
         }
     }
 }

@@ -40,6 +40,22 @@ public class ApplicationOptions
 
     public bool AllowMultiInstance { get; set; }
 
+    public ClipboardCopyMethod ClipboardCopy { get; set; }
+
+    /// <summary>
+    /// Seconds before a secure copy is cleared from the pasteboard.
+    /// </summary>
+    public int ClearClipboardDelay { get; set; } = 30;
+
+    /// <summary>
+    /// Seconds before the values of a paste-once copy are cleared.
+    /// </summary>
+    public int ClipboardSecureCopyDelay { get; set; } = 30;
+
+    public bool HideApplicationOnCopy { get; set; }
+
+    public ConnectionCopyParameters CopyOptionParameters { get; set; } = new ConnectionCopyParameters();
+
     public OptionManager.IsDevelopmentComputerOverrideValue IsDevelopmentComputerOverride { get; set; }
 
     /// <summary>

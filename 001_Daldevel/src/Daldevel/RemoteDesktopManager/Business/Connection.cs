@@ -1,3 +1,5 @@
+using System.Xml.Serialization;
+
 namespace Daldevel.RemoteDesktopManager.Business;
 
 public enum ConnectionType
@@ -25,7 +27,22 @@ public class Connection
 
     public string ConnectionSubType { get; set; }
 
+    /// <summary>
+    /// The folder path of the entry, such as "Servers\Linux".
+    /// </summary>
+    public string Group { get; set; }
+
     public string Host { get; set; }
+
+    public int HostPort { get; set; }
+
+    public string UserName { get; set; }
+
+    public List<PasswordHistoryItem> PasswordHistory { get; set; } = [];
+
+    public ConnectionSecurity Security { get; set; } = new ConnectionSecurity();
+
+    public List<Connection> SubConnections { get; set; } = [];
 
     public string WebBrowserUrl { get; set; }
 
@@ -52,6 +69,77 @@ public class Connection
     public PuttyConnection Putty { get; set; } = new PuttyConnection();
 
     public ConnectionMetaInformation MetaInformation { get; set; } = new ConnectionMetaInformation();
+
+    /// <summary>
+    /// A deep copy through XML, with new IDs when asked.
+    /// </summary>
+    public Connection Clone(bool changeId, bool includeSubConnection)
+    {
+        var serializer = new XmlSerializer(typeof(Connection));
+        var writer = new StringWriter();
+        serializer.Serialize(writer, this);
+        var clone = (Connection)serializer.Deserialize(new StringReader(writer.ToString()));
+        if (!includeSubConnection)
+        {
+            clone.SubConnections.Clear();
+        }
+        if (changeId)
+        {
+            clone.ID = Guid.NewGuid();
+            clone.SubConnections.ForEach(sub => sub.ID = Guid.NewGuid());
+        }
+        return clone;
+    }
+
+    public void ClearPasswordHistory()
+    {
+        PasswordHistory.Clear();
+    }
+}
+
+public class PasswordHistoryItem
+{
+    public string Password { get; set; }
+
+    public DateTime ModifiedDate { get; set; }
+}
+
+public enum SecurityRoleOverride
+{
+    Null,
+    Default,
+    Everyone,
+    Never
+}
+
+public enum AllowOffline
+{
+    Null,
+    Default,
+    Disabled,
+    ReadOnly,
+    ReadWrite
+}
+
+public class ConnectionPermission
+{
+    public string Right { get; set; }
+
+    public string Roles { get; set; }
+}
+
+/// <summary>
+/// Who may see and use an entry, where the data source lets entries override it.
+/// </summary>
+public class ConnectionSecurity
+{
+    public SecurityRoleOverride RoleOverride { get; set; }
+
+    public SecurityRoleOverride ViewOverride { get; set; }
+
+    public AllowOffline AllowOffline { get; set; }
+
+    public ConnectionPermission[] Permissions { get; set; } = [];
 }
 
 public class ConnectionMetaInformation

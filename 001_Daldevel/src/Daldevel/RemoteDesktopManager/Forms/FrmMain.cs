@@ -1,4 +1,5 @@
 using Daldevel.RemoteDesktopManager.Business;
+using Foundation;
 using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Forms
@@ -6,7 +7,7 @@ namespace Daldevel.RemoteDesktopManager.Forms
     /// <summary>
     /// The main window: the entry list of the current data source.
     /// </summary>
-    public class FrmMain
+    public class FrmMain : NSObject
     {
         public List<Connection> Connections { get; private set; } = [];
 

@@ -46,6 +46,16 @@ namespace Daldevel.RemoteDesktopManager.Kernel
             return alert.RunModal() == 1000 ? field.StringValue : null;
         }
 
+        public static void Invoke(Action action)
+        {
+            FrmMain.InvokeOnMainThread(action);
+        }
+
+        public static void ShowMessage(string message)
+        {
+            ShowAlert(message, null, UIResources.btnOK);
+        }
+
         public static void ShowWarningMessage(string message)
         {
             ShowAlert(UIResources.lblWarning, message, UIResources.btnOK);

@@ -303,7 +303,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             if (string.IsNullOrEmpty(value))
             {
-                UIManager.ShowMessage(MsgResources.NothingToCopyToTtheClipboard);
+                UIService.ShowMessage(MsgResources.NothingToCopyToTtheClipboard);
                 return false;
             }
 
@@ -324,7 +324,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             if (ArrayUtils.IsNullOrEmpty(properties) || string.IsNullOrEmpty(properties[0].value))
             {
-                UIManager.ShowMessage(MsgResources.NothingToCopyToTtheClipboard);
+                UIService.ShowMessage(MsgResources.NothingToCopyToTtheClipboard);
                 return false;
             }
 
@@ -348,7 +348,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return false;
             }
 
-            value = ActionService.ResolveSensitiveOrPassword(value, isSensitive);
+            value = ActionManager.ResolveSensitiveOrPassword(value, isSensitive, null);
             // The countdown is armed before the text is written, so it runs even if SetText fails.
             CurrentClearClipboardDelay = DefaultClearClipboardDelay;
             if (SetText(value, concealedType:isConcealed))

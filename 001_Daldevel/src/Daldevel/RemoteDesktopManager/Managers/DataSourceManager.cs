@@ -7,6 +7,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
     {
         public static List<BaseConnectionDataSource> DataSources { get; } = [];
 
+        public static bool IsHub => ConnectionManager.DataSource is HubConnectionDataSource or HubPersonalConnectionDataSource;
+
+        public static string DBID => ConnectionManager.DataSource.ID.ToString();
+
         /// <summary>
         /// Opens the data sources that the list file names. At the first start, the list gets one
         /// local data source, whose user is its administrator.

@@ -21,6 +21,25 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
+        public static object LoadObjectFromString(string xml, Type type, bool silent, Type[] extraTypes)
+        {
+            try
+            {
+                return new XmlSerializer(type, extraTypes ?? Type.EmptyTypes).Deserialize(new StringReader(xml));
+            }
+            catch (Exception) when (silent)
+            {
+                return null;
+            }
+        }
+
+        public static string SaveObjectToString(object value)
+        {
+            var writer = new StringWriter();
+            new XmlSerializer(value.GetType()).Serialize(writer, value);
+            return writer.ToString();
+        }
+
         public static void SaveObjectToFile(string fileName, object value)
         {
             using var stream = File.Create(fileName);

@@ -41,7 +41,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// <summary>
         /// isCredentials is not used; the notification has no action button.
         /// </summary>
-        public static void ShowStatusToolTip(string title, string message, Drawing.Image image, bool isCredentials = false)
+        public static void ShowStatusToolTip(string title, string message, Drawing.Image image = null, bool isCredentials = false)
         {
             var notification = new NSUserNotification();
             

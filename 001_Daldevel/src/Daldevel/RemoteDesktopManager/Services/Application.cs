@@ -10,11 +10,11 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// <summary>
         /// Raised once a second on the main thread after StartTick.
         /// </summary>
-        public static event EventHandler Tick;
+        public static event Action Tick;
 
         public static void StartTick()
         {
-            tickTimer = NSTimer.CreateRepeatingScheduledTimer(1, _ => Tick?.Invoke(null, EventArgs.Empty));
+            tickTimer = NSTimer.CreateRepeatingScheduledTimer(1, _ => Tick?.Invoke());
         }
 
         public static void Shutdown()

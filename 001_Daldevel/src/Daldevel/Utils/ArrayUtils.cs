@@ -1,0 +1,10 @@
+namespace Daldevel.Utils
+{
+    public static class ArrayUtils
+    {
+        public static bool IsNullOrEmpty<T>(T[] array)
+        {
+            return array == null || array.Length == 0;
+        }
+    }
+}
