@@ -13,6 +13,7 @@ namespace Daldevel.RemoteDesktopManager
     public static class SvgNames
     {
         public const string ApplicationRDM = "ApplicationRDM";
+        public const string Warning = "Warning";
     }
 
     /// <summary>
@@ -37,6 +38,10 @@ namespace Daldevel.RemoteDesktopManager
         public static Image MacroScriptAppleScriptSmall => Small;
         public static Image MacroScriptAppleScriptLarge => Large;
 
+        public static Image RibbonExecuteMacroLarge => Large;
+
         public static Image GetLargeImage(string svgName, ImageEffect? effect) => Large;
+
+        public static Image GetSectionImage(string svgName, ImageEffect effect) => new Bitmap(24, 24);
     }
 }

@@ -1,3 +1,4 @@
+using Daldevel.RemoteDesktopManager.Business.Options;
 using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business;
@@ -54,6 +55,21 @@ public class ApplicationOptions
 
     public bool HideApplicationOnCopy { get; set; }
 
+    public bool DisableAllEvents { get; set; }
+
+    public bool DisableExecuteTypingMacroBalloon { get; set; }
+
+    public EventMessagePromptMode BeforeConnectionEventMessagePromptMode { get; set; }
+
+    /// <summary>
+    /// Where wake-on-LAN packets go.
+    /// </summary>
+    public string WakeOnLanBroadcastAddress { get; set; } = "255.255.255.255";
+
+    public int WakeOnLanPort { get; set; } = 9;
+
+    public OptionExtension Extension { get; set; } = new OptionExtension();
+
     public ConnectionCopyParameters CopyOptionParameters { get; set; } = new ConnectionCopyParameters();
 
     public OptionManager.IsDevelopmentComputerOverrideValue IsDevelopmentComputerOverride { get; set; }
@@ -88,6 +104,8 @@ public class Policy
     /// 0 leaves it to the option, 1 forces the revocation check on, 2 forces it off.
     /// </summary>
     public int CheckForServerCertificateRevocation { get; set; }
+
+    public bool ForceDisableAllSessionEvents { get; set; }
 }
 
 public class DataSourceSettings
@@ -95,6 +113,8 @@ public class DataSourceSettings
     public DefaultBoolean AllowSubConnection { get; set; }
 
     public DefaultBoolean AutoLockOnClose { get; set; }
+
+    public RiskyEvents RiskyEvents { get; set; }
 }
 
 public enum CertificateKeySize

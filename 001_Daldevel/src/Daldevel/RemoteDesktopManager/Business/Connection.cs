@@ -17,7 +17,7 @@ public enum ConnectionType
 /// <summary>
 /// An entry of a data source; it is stored through XmlSerializer.
 /// </summary>
-public class Connection
+public class Connection : ISession
 {
     public Guid ID { get; set; } = Guid.NewGuid();
 
@@ -39,6 +39,18 @@ public class Connection
     public string UserName { get; set; }
 
     public List<PasswordHistoryItem> PasswordHistory { get; set; } = [];
+
+    /// <summary>
+    /// Whether the typing macro may send the password.
+    /// </summary>
+    public bool AllowPasswordVariable { get; set; }
+
+    public ConnectionEvents Events { get; set; } = new ConnectionEvents();
+
+    /// <summary>
+    /// The risky-event setting of a root entry, which a data source set to Global defers to.
+    /// </summary>
+    public RiskyEvents RiskyEvents { get; set; }
 
     public ConnectionSecurity Security { get; set; } = new ConnectionSecurity();
 
@@ -90,6 +102,8 @@ public class Connection
         }
         return clone;
     }
+
+    public string GetNameFormatted() => Name;
 
     public void ClearPasswordHistory()
     {

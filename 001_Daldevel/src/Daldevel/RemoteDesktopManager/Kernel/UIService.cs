@@ -1,8 +1,10 @@
 using System.Drawing;
 using System.Security.Cryptography.X509Certificates;
+using System.Windows.Forms;
 using AppKit;
 using Daldevel.Protocols;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.Options;
 using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
@@ -10,6 +12,13 @@ using Daldevel.RemoteDesktopManager.Services;
 
 namespace Daldevel.RemoteDesktopManager.Kernel
 {
+    public interface IBeforeConnectionPromptResult
+    {
+        bool Canceled { get; }
+
+        string Variable { get; }
+    }
+
     /// <summary>
     /// The application's UI layer: the main window and its dialogs, which are alerts.
     /// </summary>
@@ -71,11 +80,56 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         /// </summary>
         public static void ShowErrorMessage(string message, bool log = true)
         {
+            ShowErrorMessage(message, null, log);
+        }
+
+        public static void ShowErrorMessage(string message, string details, bool log)
+        {
             if (log)
             {
                 LogManager.LogError(message);
             }
-            ShowAlert(UIResources.lblError, message, UIResources.btnOK);
+            ShowAlert(UIResources.lblError, details == null ? message : message + Environment.NewLine + details, UIResources.btnOK);
+        }
+
+        public static DialogResult ShowYesNoCancelMessage(Image image, string message, string yesText, string noText, string cancelText)
+        {
+            DialogResult[] results = [DialogResult.Yes, DialogResult.No, DialogResult.Cancel];
+            return results[ShowAlert(message, null, yesText, noText, cancelText)];
+        }
+
+        /// <summary>
+        /// The progress window shows the message while the work runs.
+        /// </summary>
+        public static void ShowWaitProgress(string message, Action work, Action cancel)
+        {
+            Console.WriteLine(message);
+            work();
+        }
+
+        /// <summary>
+        /// Shows the entry's message before it opens; with a passcode set, going on needs it.
+        /// </summary>
+        public static bool PromptBeforeConnectionMessage(ConnectionEvents events)
+        {
+            var hasPassCode = !string.IsNullOrEmpty(events.BeforeConnectionPassCode);
+            var field = new NSTextField();
+            var alert = new NSAlert { MessageText = events.BeforeConnectionPromptMessage, InformativeText = hasPassCode ? UIResources.lblPassCode : null, AccessoryView = hasPassCode ? field : null };
+            alert.AddButton(UIResources.btnOK);
+            alert.AddButton(UIResources.btnCancel);
+
+            return alert.RunModal() == 1000 && (!hasPassCode || field.StringValue == events.BeforeConnectionPassCode);
+        }
+
+        public static IBeforeConnectionPromptResult PromptBeforeConnectionMessageWithVariable(ConnectionEvents events, EventMessagePromptMode mode)
+        {
+            var field = new NSTextField();
+            var alert = new NSAlert { MessageText = events.BeforeConnectionPromptMessage, InformativeText = UIResources.lblVariable, AccessoryView = field };
+            alert.AddButton(UIResources.btnOK);
+            alert.AddButton(UIResources.btnCancel);
+
+            var canceled = alert.RunModal() != 1000;
+            return new BeforeConnectionPromptResult { Canceled = canceled, Variable = canceled ? null : field.StringValue };
         }
 
         public static void ShowMessageWithAction(string message, string informativeText, string actionTitle, EventHandler action)
@@ -117,6 +171,13 @@ namespace Daldevel.RemoteDesktopManager.Kernel
                 alert.AddButton(button);
             }
             return (int)(alert.RunModal() - 1000);
+        }
+
+        class BeforeConnectionPromptResult : IBeforeConnectionPromptResult
+        {
+            public bool Canceled { get; set; }
+
+            public string Variable { get; set; }
         }
 
         class TerminalTargetTypeResult : ITerminalTargetTypeResult

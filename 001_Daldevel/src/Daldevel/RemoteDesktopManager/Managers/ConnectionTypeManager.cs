@@ -7,6 +7,27 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static IConnectionTypeDescriptor[] Descriptors => Enum.GetValues(typeof(ConnectionType)).Cast<ConnectionType>()
             .Except(CredentialTypeManager.Descriptors.Select(d => d.ConnectionType))
             .Select(type => (IConnectionTypeDescriptor)new ConnectionTypeDescriptor(type)).ToArray();
+
+        /// <summary>
+        /// The port that the entry's protocol listens on by default; 0 where there is none.
+        /// </summary>
+        public static int GetDefaultPort(Connection connection)
+        {
+            switch (connection.ConnectionType)
+            {
+                case ConnectionType.ITerm:
+                case ConnectionType.Putty:
+                case ConnectionType.TerminalAuto:
+                case ConnectionType.TerminalSSHShell:
+                    return 22;
+                case ConnectionType.TerminalTelnet:
+                    return 23;
+                case ConnectionType.WebBrowser:
+                    return connection.WebBrowserUrl?.StartsWith("http:") == true ? 80 : 443;
+                default:
+                    return 0;
+            }
+        }
     }
 
     public static class SessionToolTypeManager

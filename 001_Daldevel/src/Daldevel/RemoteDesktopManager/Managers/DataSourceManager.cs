@@ -7,6 +7,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
     {
         public static List<BaseConnectionDataSource> DataSources { get; } = [];
 
+        public static BaseConnectionDataSource CurrentUIDataSource => ConnectionManager.DataSource;
+
         public static bool IsHub => ConnectionManager.DataSource is HubConnectionDataSource or HubPersonalConnectionDataSource;
 
         public static string DBID => ConnectionManager.DataSource.ID.ToString();

@@ -7,9 +7,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// <summary>
         /// The engine of the current data source.
         /// </summary>
-        public static DataSourceEngine DataSourceEngine => new DataSourceEngine(ConnectionManager.DataSource);
+        public static ConnectionEngine DataSourceEngine => new ConnectionEngine(ConnectionManager.DataSource);
 
-        public static DataSourceEngine EngineOrDefault(Connection connection)
+        public static ConnectionEngine EngineOrDefault(Connection connection)
         {
             return DataSourceEngine;
         }

@@ -7,14 +7,12 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
-using Core;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Options;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Utils;
 using Daldevel.Utils;
-using RemoteDesktopManager.AddOn;
 using Timer = System.Timers.Timer;
 
 namespace Daldevel.RemoteDesktopManager.Managers
@@ -79,7 +77,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 // Yes means continue and remember, No means continue for this connection only, and
                 // Cancel aborts. Only Yes writes a hash.
-                DialogResult res = UIManager.ShowYesNoCancelMessage(
+                DialogResult res = UIService.ShowYesNoCancelMessage(
                     ImageResources.GetSectionImage(SvgNames.Warning, ImageEffect.None), 
                     MsgResources.EntryContainsCommandLineScriptEventDoYouWantToContinue, 
                     UIResources.butContinueAndRemember, 
@@ -490,7 +488,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                             {
                                 // In-process errors are only shown. The event still reports
                                 // success.
-                                UIManager.ShowErrorMessage("PowerShell: \n" + err, null, false);
+                                UIService.ShowErrorMessage("PowerShell: \n" + err, null, false);
                             }
                         }
                     }
@@ -531,7 +529,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     // access. When both are missing the event fails.
                     if (!engine.Role.CanExecute(scriptConnection) && TemporaryAccessManager.ValidateTemporaryAccess(scriptConnection, SecurityRoleRight.Execute, false, true, false, engine) != TemporaryAccessResult.Granted)
                     {
-                        UIManager.ShowErrorMessage(string.Format(MsgResources.UnableToExecuteMacroXYouDoNotHaveTheRequiredRights, scriptConnection.GetNameFormatted()), null, false);
+                        UIService.ShowErrorMessage(string.Format(MsgResources.UnableToExecuteMacroXYouDoNotHaveTheRequiredRights, scriptConnection.GetNameFormatted()), null, false);
                         return false;
                     }
 
@@ -566,7 +564,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     if (!OptionManager.Options.DisableExecuteTypingMacroBalloon)
                     {
                         string message = string.Format(MsgResources.ExecutingMacroForX, macroTimer.Connection.GetNameFormatted());
-                        TrayNotifierManager.ShowStatusToolTip(ApplicationService.ApplicationName, message, ImageResources.RibbonExecuteMacroLarge, false);
+                        TrayNotifierManager.ShowStatusToolTip(ApplicationManager.ApplicationName, message, ImageResources.RibbonExecuteMacroLarge, false);
                     }
                     // Passwords are sent by keystroke only when both the connection and the data
                     // source context allow it.

@@ -1,4 +1,5 @@
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.Options;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
@@ -20,6 +21,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static ApplicationOptions Options => options ??= SerializationManager.LoadObjectFromFile<ApplicationOptions>(FileManager.OptionsFileName, true) ?? new ApplicationOptions();
 
         public static SensitiveOptions OptionSensitive => optionSensitive ??= SerializationManager.LoadObjectFromFile<SensitiveOptions>(FileManager.OptionsSensitiveFileName, true) ?? new SensitiveOptions();
+
+        public static OptionExtension OptionExtension => Options.Extension;
 
         public static bool AllowMultiInstance => Options.AllowMultiInstance;
 

@@ -1,12 +1,49 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using Daldevel.RemoteDesktopManager.Business;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
     public static class PingManager
     {
+        /// <summary>
+        /// Sends a magic packet for the entry's MAC address to the broadcast address and port of the
+        /// options. False when the entry has no valid MAC address.
+        /// </summary>
+        public static bool WakeUp(Connection connection)
+        {
+            var mac = (connection.MetaInformation.MAC ?? string.Empty).Replace(":", string.Empty).Replace("-", string.Empty);
+            if (mac.Length != 12 || !mac.All(Uri.IsHexDigit))
+            {
+                return false;
+            }
+
+            var macBytes = Enumerable.Range(0, 6).Select(i => Convert.ToByte(mac.Substring(i * 2, 2), 16)).ToArray();
+            var packet = Enumerable.Repeat((byte)0xFF, 6).Concat(Enumerable.Repeat(macBytes, 16).SelectMany(b => b)).ToArray();
+            using var udp = new UdpClient { EnableBroadcast = true };
+            udp.Send(packet, packet.Length, OptionManager.Options.WakeOnLanBroadcastAddress, OptionManager.Options.WakeOnLanPort);
+            return true;
+        }
+
+        /// <summary>
+        /// Whether a TCP connection to the port opens within the timeout, in seconds.
+        /// </summary>
+        public static bool ExecutePortScan(string host, int port, int timeout)
+        {
+            using var client = new TcpClient();
+            try
+            {
+                return client.ConnectAsync(host, port).Wait(TimeSpan.FromSeconds(timeout)) && client.Connected;
+            }
+            catch (AggregateException)
+            {
+                return false;
+            }
+        }
+
         /// <summary>
         /// The MAC address of the host, from this machine's interfaces or its neighbour table; null
         /// when none is known.

@@ -12,6 +12,15 @@ public class DataSourceContext
     public bool IsAdministrator { get; set; }
 
     public bool AllowEdit { get; set; }
+
+    public bool AllowExecute { get; set; }
+
+    public bool AllowSendKeyPassword { get; set; }
+
+    /// <summary>
+    /// Rights granted to the user for a time on single entries.
+    /// </summary>
+    public List<TemporaryAccess> TemporaryAccesses { get; set; } = [];
 }
 
 /// <summary>
@@ -26,6 +35,16 @@ public class BaseConnectionDataSource
     public DataSourceContext Context { get; set; } = new DataSourceContext();
 
     public DataSourceSettings Settings { get; set; } = new DataSourceSettings();
+
+    /// <summary>
+    /// The entry that holds settings for the whole data source, when there is one.
+    /// </summary>
+    public Connection RootConnection { get; set; }
+
+    /// <summary>
+    /// The data sources here keep the secrets in their entries, so none is fetched apart.
+    /// </summary>
+    public virtual bool MustResolveSensitiveProperties => false;
 
     [XmlIgnore]
     public bool IsLogged { get; set; }
