@@ -43,6 +43,8 @@ namespace Foundation
         // A vended object lives until its process ends, not for a remoting lease.
         public override object InitializeLifetimeService() => null;
 
+        public virtual string Description => ToString();
+
         public void InvokeOnMainThread(Action action) => NSApplication.RunOnMainLoop(action);
 
         internal object PerformSelector(Selector selector, object argument)

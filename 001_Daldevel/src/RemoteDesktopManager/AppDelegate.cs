@@ -21,10 +21,13 @@ namespace RemoteDesktopManager
 
             Daldevel.RemoteDesktopManager.Services.Application.StartTick();
             TrayNotifierManager.Initialize();
+            PlayListManager.OpenPlayListOnStartup();
+            SpotlightManager.LoadItemInSpotlight();
         }
 
         public override void WillTerminate(NSNotification notification)
         {
+            PlayListManager.SaveOpenedConnections();
             ApplicationManager.Dispose();
         }
     }

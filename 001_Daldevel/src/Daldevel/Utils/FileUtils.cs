@@ -2,6 +2,11 @@ namespace Daldevel.Utils
 {
     public static class FileUtils
     {
+        public static string Combine(params string[] paths)
+        {
+            return Path.Combine(paths);
+        }
+
         /// <summary>
         /// Deletes the folder's files and subfolders except the excluded ones; the folder itself goes
         /// too unless keepRoot is set or something excluded stays in it.

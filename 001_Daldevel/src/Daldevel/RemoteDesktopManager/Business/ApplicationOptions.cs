@@ -10,6 +10,13 @@ public enum MacUITheme
     Dark
 }
 
+public enum ViewMode
+{
+    Connections,
+    Favorites,
+    Opened
+}
+
 public enum DebugLevel
 {
     None,
@@ -69,6 +76,15 @@ public class ApplicationOptions
     public int WakeOnLanPort { get; set; } = 9;
 
     public OptionExtension Extension { get; set; } = new OptionExtension();
+
+    /// <summary>
+    /// The play list opened at start; PlayListManager.NoDefaultPlayListID opens none.
+    /// </summary>
+    public string DefaultPlayList { get; set; }
+
+    public bool PlayListConfirmationAtStartup { get; set; }
+
+    public bool PlayListDisableCountWarningOnOpen { get; set; }
 
     public ConnectionCopyParameters CopyOptionParameters { get; set; } = new ConnectionCopyParameters();
 

@@ -11,7 +11,22 @@ public enum ConnectionType
     TerminalAuto,
     TerminalLocal,
     TerminalSSHShell,
-    TerminalTelnet
+    TerminalTelnet,
+    Credential,
+    PlayList,
+    DaldevelSendDesktopSelection,
+    MultiSsh,
+    MultiExec,
+    Ssh,
+    SshShell,
+    Sftp,
+    VNC,
+    Sql,
+    Document,
+    Snippet,
+    PortForwarding,
+    Chain,
+    Phantom
 }
 
 /// <summary>
@@ -32,11 +47,38 @@ public class Connection : ISession
     /// </summary>
     public string Group { get; set; }
 
+    /// <summary>
+    /// The groups that the entry is in; Group lists them separated by semicolons, the main one
+    /// first.
+    /// </summary>
+    [XmlIgnore]
+    public string[] Groups => (Group ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+
+    [XmlIgnore]
+    public string GroupMain => Groups.FirstOrDefault() ?? string.Empty;
+
+    /// <summary>
+    /// The data source that the entry was read from.
+    /// </summary>
+    [XmlIgnore]
+    public Guid DataSourceID { get; set; }
+
+    public string RepositoryID { get; set; }
+
     public string Host { get; set; }
 
     public int HostPort { get; set; }
 
     public string UserName { get; set; }
+
+    public string Password { get; set; }
+
+    /// <summary>
+    /// The multi-session entry through which this entry's session goes.
+    /// </summary>
+    public Guid JumpConnectionID { get; set; }
+
+    public PlayListConnection PlayList { get; set; } = new PlayListConnection();
 
     public List<PasswordHistoryItem> PasswordHistory { get; set; } = [];
 
@@ -85,7 +127,7 @@ public class Connection : ISession
     /// <summary>
     /// A deep copy through XML, with new IDs when asked.
     /// </summary>
-    public Connection Clone(bool changeId, bool includeSubConnection)
+    public Connection Clone(bool changeId = false, bool includeSubConnection = true)
     {
         var serializer = new XmlSerializer(typeof(Connection));
         var writer = new StringWriter();
@@ -104,6 +146,11 @@ public class Connection : ISession
     }
 
     public string GetNameFormatted() => Name;
+
+    public void ResetGroupMain(string group)
+    {
+        Group = string.Join(";", new[] { group }.Concat(Groups.Where(g => g != group)));
+    }
 
     public void ClearPasswordHistory()
     {

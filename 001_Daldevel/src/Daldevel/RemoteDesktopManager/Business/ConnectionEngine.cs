@@ -67,6 +67,15 @@ public class ConnectionEngine
         return DataSource.LoadConnections().FirstOrDefault(c => c.ID == id);
     }
 
+    /// <summary>
+    /// The entry with the ID, in the group; null when it is not in that group.
+    /// </summary>
+    public Connection FindConnection(Guid id, string group)
+    {
+        var connection = FindConnection(id);
+        return connection != null && connection.Groups.Contains(group) ? connection : null;
+    }
+
     public Connection FindConnection(string id)
     {
         return Guid.TryParse(id, out var guid) ? FindConnection(guid) : null;

@@ -193,5 +193,6 @@ public enum ExecuteMacroScriptMode
 {
     Default,
     SpecificAction,
+    AllConnectActiveMultiSessionConnections,
     ClipboardAnyWay
 }

@@ -4,7 +4,8 @@ public enum SecurityRoleRight
 {
     View,
     Edit,
-    Execute
+    Execute,
+    ExecuteMacrosAndScripts
 }
 
 public enum TemporaryAccessResult

@@ -11,6 +11,18 @@ namespace Daldevel.RemoteDesktopManager.Forms
     {
         public List<Connection> Connections { get; private set; } = [];
 
+        public Connection[] SelectedConnections { get; private set; } = [];
+
+        public void SelectConnection(Connection connection)
+        {
+            SelectedConnections = [connection];
+        }
+
+        public void SelectConnections(Connection[] connections, bool focus)
+        {
+            SelectedConnections = connections;
+        }
+
         /// <summary>
         /// Reloads the entry list; the list is always reloaded whole.
         /// </summary>

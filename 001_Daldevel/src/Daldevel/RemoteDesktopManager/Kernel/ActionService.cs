@@ -25,6 +25,11 @@ namespace Daldevel.RemoteDesktopManager.Kernel
             }
         }
 
+        public static void ViewPassword(Connection connection, ConnectionEngine engine)
+        {
+            UIService.ShowMessage(string.Format(Properties.UIResources.lblPasswordOfX, connection.Name, connection.Password));
+        }
+
         /// <summary>
         /// Entries of the local data source are never checked out, so there is nothing to check in.
         /// </summary>

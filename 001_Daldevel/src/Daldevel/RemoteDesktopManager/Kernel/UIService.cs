@@ -26,7 +26,9 @@ namespace Daldevel.RemoteDesktopManager.Kernel
     {
         public static FrmMain FrmMain { get; } = new FrmMain();
 
-        public static void RefreshView(bool fullRefresh)
+        public static ViewMode ViewMode { get; set; }
+
+        public static void RefreshView(bool fullRefresh = false)
         {
             FrmMain.RefreshView(fullRefresh);
         }
@@ -53,6 +55,62 @@ namespace Daldevel.RemoteDesktopManager.Kernel
             alert.AddButton(UIResources.btnCancel);
 
             return alert.RunModal() == 1000 ? field.StringValue : null;
+        }
+
+        /// <summary>
+        /// Waits for the seconds given.
+        /// </summary>
+        public static void Sleep(int seconds)
+        {
+            Thread.Sleep(TimeSpan.FromSeconds(seconds));
+        }
+
+        /// <summary>
+        /// The status bar tells which entry of a play list opens.
+        /// </summary>
+        public static void SetPlaylistLaunchSessionName(string name)
+        {
+            if (!string.IsNullOrEmpty(name))
+            {
+                Console.WriteLine(name);
+            }
+        }
+
+        public static bool ShowConfirmationMessage(string message)
+        {
+            return ShowAlert(message, null, UIResources.btnOK, UIResources.btnCancel) == 0;
+        }
+
+        public static DialogResult ShowYesNoQuestionMessage(string message)
+        {
+            return ShowAlert(message, null, UIResources.btnYes, UIResources.btnNo) == 0 ? DialogResult.Yes : DialogResult.No;
+        }
+
+        /// <summary>
+        /// The list with the name typed, or null when canceled.
+        /// </summary>
+        public static ConnectionPlayList ShowEditPlayList(ConnectionPlayList playList)
+        {
+            var field = new NSTextField { StringValue = playList.Name ?? string.Empty };
+            var alert = new NSAlert { MessageText = UIResources.lblPlayList, InformativeText = UIResources.lblName, AccessoryView = field };
+            alert.AddButton(UIResources.btnOK);
+            alert.AddButton(UIResources.btnCancel);
+            if (alert.RunModal() != 1000)
+            {
+                return null;
+            }
+
+            playList.Name = field.StringValue;
+            return playList;
+        }
+
+        /// <summary>
+        /// Asks whether to reopen the sessions of the last run.
+        /// </summary>
+        public static ConnectionPlayList ShowLastOpenPlayList(Connection[] connections)
+        {
+            var names = string.Join(Environment.NewLine, connections.Select(c => c.Name));
+            return ShowAlert(UIResources.lblReopenLastSessions, names, UIResources.btnOK, UIResources.btnCancel) == 0 ? new ConnectionPlayList(string.Empty, connections) : null;
         }
 
         public static void Invoke(Action action)

@@ -4,6 +4,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
 {
     public static class ActionManager
     {
+        public static bool CanViewPassword(Connection connection, bool showMessage)
+        {
+            var context = EngineCurrencyManager.EngineOrDefault(connection).DataSource.Context;
+            return context.IsAdministrator || context.AllowViewPassword;
+        }
+
+        public static void OpenConnection(Connection connection, OpenConnectionParameter parameter)
+        {
+            ConnectionManager.OpenConnection(connection, parameter);
+        }
+
         /// <summary>
         /// Fills in the secrets that a data source sends only on demand. The local data source keeps
         /// them in its entries, so they are there already.

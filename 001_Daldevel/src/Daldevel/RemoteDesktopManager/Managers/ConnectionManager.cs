@@ -13,6 +13,44 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static DataSourceSettings DataSourceSettings => DataSource.Settings;
 
         /// <summary>
+        /// The entries of the current data source.
+        /// </summary>
+        public static Connection[] Connections => DataSource?.LoadConnections().ToArray() ?? [];
+
+        public static string GetConnectionPath(Connection connection)
+        {
+            return string.IsNullOrEmpty(connection.GroupMain) ? connection.Name : connection.GroupMain + "\\" + connection.Name;
+        }
+
+        /// <summary>
+        /// A play list entry opens its list; any other entry opens as a session.
+        /// </summary>
+        public static void OpenConnection(Connection connection, OpenConnectionParameter parameter)
+        {
+            if (connection.ConnectionType == ConnectionType.PlayList)
+            {
+                PlayListManager.ExecutePlayList(connection.PlayList.ConnectionPlayList, parameter.OpenConnectionMode);
+            }
+            else
+            {
+                OpenedConnectionManager.Open(connection, parameter);
+            }
+        }
+
+        public static void OpenConnections(Connection[] connections, OpenConnectionParameter parameter, bool checkDataSource)
+        {
+            foreach (var connection in connections)
+            {
+                OpenConnection(connection, parameter);
+            }
+        }
+
+        public static void CloseConnection(Connection connection)
+        {
+            OpenedConnectionManager.Close(connection);
+        }
+
+        /// <summary>
         /// The entry's host without a scheme, path or port.
         /// </summary>
         public static string ExtractHostName(Connection connection)

@@ -19,7 +19,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 case ConnectionType.Putty:
                 case ConnectionType.TerminalAuto:
                 case ConnectionType.TerminalSSHShell:
+                case ConnectionType.Ssh:
+                case ConnectionType.SshShell:
+                case ConnectionType.Sftp:
+                case ConnectionType.MultiSsh:
                     return 22;
+                case ConnectionType.VNC:
+                    return 5900;
                 case ConnectionType.TerminalTelnet:
                     return 23;
                 case ConnectionType.WebBrowser:
@@ -27,6 +33,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 default:
                     return 0;
             }
+        }
+    }
+
+    public static class ConnectionDefinitionManager
+    {
+        public static bool IsSessionScriptToolType(Connection connection)
+        {
+            return SessionToolTypeManager.Descriptors.Any(d => d.ConnectionType == connection.ConnectionType);
         }
     }
 
@@ -40,6 +54,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
     public static class CredentialTypeManager
     {
-        public static IConnectionTypeDescriptor[] Descriptors => [new ConnectionTypeDescriptor(ConnectionType.GenericCredentials)];
+        public static IConnectionTypeDescriptor[] Descriptors => [new ConnectionTypeDescriptor(ConnectionType.Credential), new ConnectionTypeDescriptor(ConnectionType.GenericCredentials)];
     }
 }

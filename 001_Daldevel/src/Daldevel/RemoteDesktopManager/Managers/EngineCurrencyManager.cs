@@ -9,6 +9,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static ConnectionEngine DataSourceEngine => new ConnectionEngine(ConnectionManager.DataSource);
 
+        public static ConnectionEngine PrivateVaultEngine => new ConnectionEngine(PrivateConnectionManager.DataSource);
+
         public static ConnectionEngine EngineOrDefault(Connection connection)
         {
             return DataSourceEngine;

@@ -9,6 +9,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string DataDirectory => Folder(Environment.GetEnvironmentVariable("HOME"), "Library", "Application Support", ApplicationManager.ApplicationName);
 
+        public static string[] CurrentPlayListDirectories => [Folder(DataDirectory, "PlayLists")];
+
         public static string TempDirectory => Folder(DataDirectory, "Temp");
 
         public static string BackupDirectory => Folder(DataDirectory, "Backup");

@@ -10,6 +10,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static void DisconnectDataSource(AutoDisconnectState reason)
         {
             ConnectionManager.DataSource?.Logoff(true, true);
+            SpotlightManager.LockApplication();
         }
     }
 }

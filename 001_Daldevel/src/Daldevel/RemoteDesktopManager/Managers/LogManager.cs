@@ -5,7 +5,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
     /// </summary>
     public static class LogManager
     {
-        public static void LogDebug(string message)
+        public static void LogDebug(object message)
         {
             Write("DEBUG", message);
         }

@@ -44,7 +44,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             SaveOptionsSensitive();
         }
 
-        public static void SaveOptions()
+        public static void SaveOptions(bool silent = true)
         {
             SerializationManager.SaveObjectToFile(FileManager.OptionsFileName, Options);
         }

@@ -151,7 +151,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                                 .CanExecute(connection) ||
                             TemporaryAccessManager.ValidateTemporaryAccess(connection,
                                 SecurityRoleRight.ExecuteMacrosAndScripts) ==
-                            TemporaryAccessResult.Authorized)
+                            TemporaryAccessResult.Granted)
                         {
                             if (!string.IsNullOrEmpty(connectionPlayListItem.GroupMain))
                                 connection.ResetGroupMain(connectionPlayListItem.GroupMain);
@@ -524,7 +524,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 if (!EngineCurrencyManager.EngineOrDefault(connection).Role.CanExecute(connection) &&
                     TemporaryAccessManager.ValidateTemporaryAccess(connection,
-                        SecurityRoleRight.ExecuteMacrosAndScripts) != TemporaryAccessResult.Authorized)
+                        SecurityRoleRight.ExecuteMacrosAndScripts) != TemporaryAccessResult.Granted)
                     continue;
 
                 var workMode = openConnectionMode;

@@ -2,7 +2,6 @@ using CoreSpotlight;
 using Foundation;
 using Daldevel.RemoteDesktopManager.Business;
 using System.Collections.Generic;
-using Newtonsoft.Json;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
@@ -115,7 +114,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 // Indexing is sent through ThreadManager.Invoke after the items are built on the
                 // background task.
-                ThreadManager.Invoke(() =>
+                Kernel.UIService.Invoke(() =>
                 {
                     CSSearchableIndex.DefaultSearchableIndex.Index(searchableItems.ToArray(), (error) =>
                     {

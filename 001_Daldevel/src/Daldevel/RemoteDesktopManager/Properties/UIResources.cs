@@ -6,7 +6,9 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string btnAcceptOnce => "Accept Once";
         public static string btnAcceptPermanently => "Accept Permanently";
         public static string btnCancel => "Cancel";
+        public static string btnNo => "No";
         public static string btnOK => "OK";
+        public static string btnYes => "Yes";
         public static string butBuy => "Buy";
         public static string butContinue => "Continue";
         public static string butContinueAndRemember => "Continue and Remember";
@@ -15,10 +17,15 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string lblCancel => "Cancel";
         public static string lblError => "Error";
         public static string lblEnterAppleScript => "Enter the AppleScript to run on each entry. The entry is in _connection.";
+        public static string lblLaunching => "Launching";
         public static string lblMB => "MB";
+        public static string lblName => "Name";
         public static string lblMemoryUsageValue => "{0} {1}";
         public static string lblPassCode => "Pass code";
         public static string lblPassword => "Password";
+        public static string lblPasswordOfX => "Password of {0}: {1}";
+        public static string lblPlayList => "Play List";
+        public static string lblReopenLastSessions => "Reopen the sessions of the last run?";
         public static string lblRunningSinceValue => "{0}";
         public static string lblSelectTerminalType => "Select the terminal type";
         public static string lblUntrustedCertificate => "The certificate of {0} is not trusted.";

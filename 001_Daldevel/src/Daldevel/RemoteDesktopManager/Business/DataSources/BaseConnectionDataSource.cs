@@ -15,6 +15,8 @@ public class DataSourceContext
 
     public bool AllowExecute { get; set; }
 
+    public bool AllowViewPassword { get; set; }
+
     public bool AllowSendKeyPassword { get; set; }
 
     /// <summary>

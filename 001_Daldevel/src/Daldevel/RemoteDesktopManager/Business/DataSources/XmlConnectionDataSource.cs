@@ -19,11 +19,14 @@ public class XmlConnectionDataSource : BaseConnectionDataSource
         }
 
         using var stream = File.OpenRead(FileName);
-        return (List<Connection>)serializer.Deserialize(stream);
+        var connections = (List<Connection>)serializer.Deserialize(stream);
+        connections.ForEach(c => c.DataSourceID = ID);
+        return connections;
     }
 
     public override void SaveConnection(Connection connection)
     {
+        connection.DataSourceID = ID;
         var connections = LoadConnections();
         var index = connections.FindIndex(c => c.ID == connection.ID);
         if (index < 0)
