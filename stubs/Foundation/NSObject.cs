@@ -77,6 +77,8 @@ namespace Foundation
 
         public override string ToString() => value;
 
+        public string ExpandTildeInPath() => value.StartsWith("~") ? Environment.GetEnvironmentVariable("HOME") + value.Substring(1) : value;
+
         public override bool Equals(object obj) => obj is NSString && obj.ToString() == value;
 
         public override int GetHashCode() => value.GetHashCode();

@@ -1,3 +1,5 @@
+using System.IO.Compression;
+
 namespace Daldevel.Compression
 {
     /// <summary>
@@ -12,5 +14,29 @@ namespace Daldevel.Compression
         public static event LogExceptionHandler OnLogException;
 
         public static event PromptForPasswordHandler OnPromptForPassword;
+
+        /// <summary>
+        /// The text of the archive's file of that name; null when there is none or the archive
+        /// cannot be read, which goes to the log.
+        /// </summary>
+        public static string GetFileInZipFile(string location, string fileName)
+        {
+            try
+            {
+                using var archive = ZipFile.OpenRead(location);
+                var entry = archive.Entries.FirstOrDefault(e => e.FullName == fileName);
+                if (entry == null)
+                {
+                    return null;
+                }
+                using var reader = new StreamReader(entry.Open());
+                return reader.ReadToEnd();
+            }
+            catch (Exception ex) when (ex is IOException or InvalidDataException)
+            {
+                OnLogException?.Invoke(ex);
+                return null;
+            }
+        }
     }
 }

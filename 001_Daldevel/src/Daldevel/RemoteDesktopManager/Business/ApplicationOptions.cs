@@ -86,6 +86,11 @@ public class ApplicationOptions
 
     public bool PlayListDisableCountWarningOnOpen { get; set; }
 
+    /// <summary>
+    /// The product page that lists the browser extensions' versions.
+    /// </summary>
+    public string ProductInfoUrl { get; set; } = "https://www.vendor.example/productInfo.htm";
+
     public ConnectionCopyParameters CopyOptionParameters { get; set; } = new ConnectionCopyParameters();
 
     public OptionManager.IsDevelopmentComputerOverrideValue IsDevelopmentComputerOverride { get; set; }

@@ -19,6 +19,13 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         string Variable { get; }
     }
 
+    public interface ITwoFactorConfigurationResult
+    {
+        bool Canceled { get; }
+
+        TwoFactorInfo Info { get; }
+    }
+
     /// <summary>
     /// The application's UI layer: the main window and its dialogs, which are alerts.
     /// </summary>
@@ -111,6 +118,71 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         {
             var names = string.Join(Environment.NewLine, connections.Select(c => c.Name));
             return ShowAlert(UIResources.lblReopenLastSessions, names, UIResources.btnOK, UIResources.btnCancel) == 0 ? new ConnectionPlayList(string.Empty, connections) : null;
+        }
+
+        /// <summary>
+        /// The function's result on the main thread, or the fallback when it fails.
+        /// </summary>
+        public static T InvokeAndReturn<T>(Func<T> function, T fallback)
+        {
+            var result = fallback;
+            Invoke(() =>
+            {
+                try
+                {
+                    result = function();
+                }
+                catch (Exception ex)
+                {
+                    LogManager.LogSilentError(ex);
+                }
+            });
+            return result;
+        }
+
+        /// <summary>
+        /// The code that the user typed for the second factor, or null when canceled.
+        /// </summary>
+        public static string PromptTwoFactorCode(string factorName)
+        {
+            var field = new NSTextField();
+            var alert = new NSAlert { MessageText = factorName, InformativeText = UIResources.lblTwoFactorCode, AccessoryView = field };
+            alert.AddButton(UIResources.btnOK);
+            alert.AddButton(UIResources.btnCancel);
+
+            return alert.RunModal() == 1000 ? field.StringValue : null;
+        }
+
+        /// <summary>
+        /// The second factor chosen, with the authenticator's secret or the Duo user name typed.
+        /// </summary>
+        public static ITwoFactorConfigurationResult ShowTwoFactorConfiguration(TwoFactorAuthenticationType authenticationType, TwoFactorInfo info)
+        {
+            var field = new NSTextField();
+            var alert = new NSAlert { MessageText = UIResources.lblTwoFactor, InformativeText = UIResources.lblTwoFactorSecret, AccessoryView = field };
+            var types = (TwoFactorAuthenticationType[])Enum.GetValues(typeof(TwoFactorAuthenticationType));
+            foreach (var type in types)
+            {
+                alert.AddButton(TwoFactorManager.Find(type).Name);
+            }
+            alert.AddButton(UIResources.btnCancel);
+
+            var index = (int)(alert.RunModal() - 1000);
+            if (index == types.Length)
+            {
+                return new TwoFactorConfigurationResult { Canceled = true };
+            }
+
+            var chosen = new TwoFactorInfo { AuthenticationType = types[index], IsConfigured = types[index] != TwoFactorAuthenticationType.None };
+            if (chosen.AuthenticationType == TwoFactorAuthenticationType.Duo)
+            {
+                chosen.DuoUsername = field.StringValue;
+            }
+            else
+            {
+                chosen.Secret = field.StringValue;
+            }
+            return new TwoFactorConfigurationResult { Info = chosen };
         }
 
         public static void Invoke(Action action)
@@ -229,6 +301,13 @@ namespace Daldevel.RemoteDesktopManager.Kernel
                 alert.AddButton(button);
             }
             return (int)(alert.RunModal() - 1000);
+        }
+
+        class TwoFactorConfigurationResult : ITwoFactorConfigurationResult
+        {
+            public bool Canceled { get; set; }
+
+            public TwoFactorInfo Info { get; set; }
         }
 
         class BeforeConnectionPromptResult : IBeforeConnectionPromptResult

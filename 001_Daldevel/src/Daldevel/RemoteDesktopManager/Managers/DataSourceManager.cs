@@ -14,6 +14,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static string DBID => ConnectionManager.DataSource.ID.ToString();
 
         /// <summary>
+        /// The user settings are kept with the data sources, in their list file.
+        /// </summary>
+        public static void SaveUserSettings(ConnectionEngine engine)
+        {
+            var exporter = new DataSourceExporter();
+            foreach (var dataSource in DataSources)
+            {
+                exporter.DataSourceList.Add(dataSource);
+            }
+            SerializationManager.SaveObjectToFile(FileManager.DataSourcesFileName, exporter);
+        }
+
+        /// <summary>
         /// Opens the data sources that the list file names. At the first start, the list gets one
         /// local data source, whose user is its administrator.
         /// </summary>

@@ -5,9 +5,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
     /// </summary>
     public static class LogManager
     {
-        public static void LogDebug(object message)
+        public static void LogDebug(object message, bool logPerformance = false, bool logLocalTimeStamp = true)
         {
-            Write("DEBUG", message);
+            Write("DEBUG", message, logLocalTimeStamp);
         }
 
         public static void LogError(object error)
@@ -25,11 +25,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
             Write("ERROR", exception);
         }
 
-        private static void Write(string level, object message)
+        private static void Write(string level, object message, bool localTime = true)
         {
             lock (typeof(LogManager))
             {
-                File.AppendAllText(FileManager.LogFileName, $"{DateTime.Now:o} {level} {message}{Environment.NewLine}");
+                File.AppendAllText(FileManager.LogFileName, $"{(localTime ? DateTime.Now : DateTime.UtcNow):o} {level} {message}{Environment.NewLine}");
             }
         }
     }

@@ -91,7 +91,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (descriptor == null)
                 return false;
 
-            return ThreadManager.InvokeAndReturn(() =>
+            return UIService.InvokeAndReturn(() =>
             {
                 return descriptor.ValidateDataSourceMode(info);
             }, false);

@@ -556,7 +556,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             try
             {
-                string productInfo = StreamUtils.ReadFileContentFromWeb("https://www.vendor.example/productInfo.htm");
+                string productInfo = StreamUtils.ReadFileContentFromWeb(OptionManager.Options.ProductInfoUrl);
                 if (String.IsNullOrEmpty(productInfo))
                 {
                     return ArrayUtils.Empty;

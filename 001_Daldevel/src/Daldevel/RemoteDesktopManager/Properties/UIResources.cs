@@ -28,6 +28,9 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string lblReopenLastSessions => "Reopen the sessions of the last run?";
         public static string lblRunningSinceValue => "{0}";
         public static string lblSelectTerminalType => "Select the terminal type";
+        public static string lblTwoFactor => "Two-Factor Authentication";
+        public static string lblTwoFactorCode => "Enter the code";
+        public static string lblTwoFactorSecret => "The authenticator's secret, or the Duo user name";
         public static string lblUntrustedCertificate => "The certificate of {0} is not trusted.";
         public static string lblValidation => "Validation";
         public static string lblVariable => "Value";

@@ -23,6 +23,21 @@ public class DataSourceContext
     /// Rights granted to the user for a time on single entries.
     /// </summary>
     public List<TemporaryAccess> TemporaryAccesses { get; set; } = [];
+
+    public CustomSecurity CustomSecurity { get; set; } = new CustomSecurity();
+}
+
+public class CustomSecurity
+{
+    public UserSettings UserSettings { get; set; } = new UserSettings();
+}
+
+/// <summary>
+/// The user's own settings on the data source.
+/// </summary>
+public class UserSettings
+{
+    public TwoFactorInfo TwoFactorInfo { get; set; }
 }
 
 /// <summary>
@@ -37,6 +52,17 @@ public class BaseConnectionDataSource
     public DataSourceContext Context { get; set; } = new DataSourceContext();
 
     public DataSourceSettings Settings { get; set; } = new DataSourceSettings();
+
+    public string DuoApiHostname { get; set; }
+
+    public string DuoIntegrationKey { get; set; }
+
+    public string DuoSecretKey { get; set; }
+
+    public string DuoUsername { get; set; }
+
+    [XmlIgnore]
+    public ConnectionEngine Engine => new ConnectionEngine(this);
 
     /// <summary>
     /// The entry that holds settings for the whole data source, when there is one.
