@@ -1,5 +1,6 @@
-// Stand-in for AppKit's NSWorkspace: its notification center posts
-// NSWorkspaceDidTerminateApplicationNotification when a process on this machine exits.
+// Stand-in for AppKit's NSWorkspace: it finds applications in /Applications and ~/Applications, and
+// its notification center posts NSWorkspaceDidTerminateApplicationNotification when a process on
+// this machine exits.
 using System.Diagnostics;
 using Foundation;
 
@@ -26,6 +27,16 @@ namespace AppKit
         public static NSWorkspace SharedWorkspace { get; } = new NSWorkspace();
 
         public NSNotificationCenter NotificationCenter { get; } = new NSNotificationCenter();
+
+        /// <summary>
+        /// The application's bundle in /Applications or ~/Applications, or null.
+        /// </summary>
+        public string FullPathForApplication(string appName)
+        {
+            return new[] { "/Applications", Path.Combine(Environment.GetEnvironmentVariable("HOME"), "Applications") }
+                .Select(folder => Path.Combine(folder, appName + ".app"))
+                .FirstOrDefault(path => File.Exists(path) || Directory.Exists(path));
+        }
 
         void WatchProcesses()
         {

@@ -13,6 +13,9 @@ namespace Daldevel.RemoteDesktopManager
     public static class SvgNames
     {
         public const string ApplicationRDM = "ApplicationRDM";
+        public const string CiscoAnyConnectVPN = "CiscoAnyConnectVPN";
+        public const string OpenVPN = "OpenVPN";
+        public const string Viscosity = "Viscosity";
         public const string Warning = "Warning";
     }
 

@@ -302,7 +302,7 @@ end tell");
 
                 for (int i = 0; i < 10; i++)
                 {
-                    UIManager.Sleep(100);
+                    Kernel.UIService.Sleep(100);
                     ApplicationManager.DoEvents();
                 }
 
@@ -330,7 +330,7 @@ end tell");
 
                 // Gives the confirmation one second to appear before Tab moves focus to its
                 // button.
-                UIManager.Sleep(1_000);
+                Kernel.UIService.Sleep(1_000);
 
                 if (HasExited(process))
                 {
@@ -360,7 +360,7 @@ end tell");
 
             // WaitPriorCredential is in seconds; this gives the client time to show its first
             // prompt.
-            UIManager.Sleep(configuration.WaitPriorCredential * 1_000);
+            Kernel.UIService.Sleep(configuration.WaitPriorCredential * 1_000);
 
             if (process == null || HasExited(process))
             {

@@ -73,7 +73,7 @@ namespace RemoteDesktopManager.AddOn
                 SendMessage(process, configuration.Pin);
                 // AfterPinWaitTime is in seconds; for example, 3 gives a 3,000 ms pause before the
                 // next prompt is answered.
-                UIManager.Sleep(configuration.AfterPinWaitTime * 1_000);
+                Kernel.UIService.Sleep(configuration.AfterPinWaitTime * 1_000);
             }
 
             if (configuration.ConnectAnywayConfirmation && connectAnywayWebBrowser)
@@ -121,7 +121,7 @@ namespace RemoteDesktopManager.AddOn
             if (configuration.SendPin && configuration.SendPinMode == CiscoAnyConnectVPNConfiguration.CiscoAnyConnectSendPinMode.CredentialsWindow)
             {
                 SendMessage(process, configuration.Pin);
-                UIManager.Sleep(configuration.AfterPinWaitTime * 1_000);
+                Kernel.UIService.Sleep(configuration.AfterPinWaitTime * 1_000);
             }
         }
 

@@ -6,8 +6,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.AddOn;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.ProxyHelpers;
-using Daldevel.RemoteDesktopManager.UserControls.AddOn.Common;
 using Foundation;
 
 namespace RemoteDesktopManager.AddOn

@@ -84,7 +84,7 @@ public class ConnectionPlayList
     public ConnectionPlayListItem[] List { get; set; } = [];
 
     /// <summary>
-    /// Seconds to wait after each entry opens.
+    /// Milliseconds to wait after each entry opens.
     /// </summary>
     public int WaitTime { get; set; }
 

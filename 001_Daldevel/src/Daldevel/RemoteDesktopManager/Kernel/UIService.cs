@@ -65,11 +65,24 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         }
 
         /// <summary>
-        /// Waits for the seconds given.
+        /// Waits for the milliseconds given.
         /// </summary>
-        public static void Sleep(int seconds)
+        public static void Sleep(int milliseconds)
         {
-            Thread.Sleep(TimeSpan.FromSeconds(seconds));
+            Thread.Sleep(milliseconds);
+        }
+
+        /// <summary>
+        /// The second password that the user typed, or null when canceled.
+        /// </summary>
+        public static string ShowCiscoAnyConnectVPNSecondPasswordCustomPrompt(Data.CiscoAnyConnectVPNConfiguration configuration)
+        {
+            var field = new NSTextField();
+            var alert = new NSAlert { MessageText = configuration?.SecondPasswordCustomPrompt ?? UIResources.lblSecondPassword, AccessoryView = field };
+            alert.AddButton(UIResources.btnOK);
+            alert.AddButton(UIResources.btnCancel);
+
+            return alert.RunModal() == 1000 ? field.StringValue : null;
         }
 
         /// <summary>

@@ -17,9 +17,11 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string TrialExpireInXDaysTrayNotifier => "Your trial expires in {0} days.";
         public static string TryingToReachHostOnPortX => "Trying to reach the host on port {0}...";
         public static string UnableToExecuteMacroXYouDoNotHaveTheRequiredRights => "Unable to execute the macro {0}: you do not have the required rights.";
+        public static string UnableToFindTheXApplicationMakeSureItSInstalled => "Unable to find the {0} application. Make sure it is installed.";
         public static string UnableToRenameXList => "Unable to rename the list {0}.";
         public static string UnableToSaveXList => "Unable to save the list {0}.";
         public static string UnableToOpenTheUrl => "Unable to open the URL ";
+        public static string WaitingForTheVPN => "Waiting for the VPN...";
         public static string WakeOnLANFailedPleaseVerifyYourSettings => "Wake-on-LAN failed; please verify your settings.";
         public static string XEntriesImported => "{0} entries imported.";
         public static string XWouldLikeToControlThisComputerUsingAccessibilityFeatures => "{0} would like to control this computer using accessibility features.";

@@ -27,6 +27,7 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string lblPlayList => "Play List";
         public static string lblReopenLastSessions => "Reopen the sessions of the last run?";
         public static string lblRunningSinceValue => "{0}";
+        public static string lblSecondPassword => "Second password";
         public static string lblSelectTerminalType => "Select the terminal type";
         public static string lblTwoFactor => "Two-Factor Authentication";
         public static string lblTwoFactorCode => "Enter the code";
