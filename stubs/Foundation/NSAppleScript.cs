@@ -8,6 +8,8 @@ namespace Foundation
 
         public string StringValue => string.Empty;
 
+        public int Int32Value => 0;
+
         public NSAppleEventDescriptor DescriptorAtIndex(nint index) => null;
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for Foundation's NSDictionary and NSMutableDictionary: an in-memory map of NSObjects,
-// read from XML property-list files.
+// read from and written to XML property-list files.
 using System.Xml;
 using System.Xml.Linq;
 
@@ -7,7 +7,7 @@ namespace Foundation
 {
     public class NSDictionary : NSObject
     {
-        protected readonly Dictionary<NSObject, NSObject> items = new Dictionary<NSObject, NSObject>();
+        protected internal readonly Dictionary<NSObject, NSObject> items = new Dictionary<NSObject, NSObject>();
 
         public int Count => items.Count;
 
@@ -61,6 +61,58 @@ namespace Foundation
 
     public class NSMutableDictionary : NSDictionary
     {
+        public NSMutableDictionary()
+        {
+        }
+
+        public NSMutableDictionary(string fileName)
+        {
+            foreach (var pair in FromFile(fileName).items)
+            {
+                items[pair.Key] = pair.Value;
+            }
+        }
+
+        public void Add(NSObject key, NSObject value) => items.Add(key, value);
+
+        public void SetValueForKey(NSObject value, NSString key) => items[key] = value;
+
+        public bool WriteToFile(string path, bool useAuxiliaryFile)
+        {
+            var document = new XDocument(new XDocumentType("plist", "-//Apple//DTD PLIST 1.0//EN", "http://www.apple.com/DTDs/PropertyList-1.0.dtd", null),
+                new XElement("plist", new XAttribute("version", "1.0"), ToPropertyList(this)));
+            var temporary = useAuxiliaryFile ? path + ".tmp" : path;
+            try
+            {
+                document.Save(temporary);
+                if (useAuxiliaryFile)
+                {
+                    File.Delete(path);
+                    File.Move(temporary, path);
+                }
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        }
+
+        static XElement ToPropertyList(NSObject value)
+        {
+            switch (value)
+            {
+                case NSDictionary dictionary:
+                    return new XElement("dict", dictionary.items.SelectMany(pair => new[] { new XElement("key", pair.Key.ToString()), ToPropertyList(pair.Value) }));
+                case NSNumber number when number.IsBoolean:
+                    return new XElement(number.BoolValue ? "true" : "false");
+                case NSNumber number:
+                    return new XElement("integer", number.ToString());
+                default:
+                    return new XElement("string", value.ToString());
+            }
+        }
+
         public new NSObject this[string key]
         {
             get => ObjectForKey(new NSString(key));

@@ -5,10 +5,13 @@ namespace Foundation
     {
         readonly long value;
 
-        NSNumber(long value)
+        NSNumber(long value, bool isBoolean = false)
         {
             this.value = value;
+            IsBoolean = isBoolean;
         }
+
+        internal bool IsBoolean { get; }
 
         public int Int32Value => (int)value;
 
@@ -18,7 +21,7 @@ namespace Foundation
 
         public static NSNumber FromInt64(long value) => new NSNumber(value);
 
-        public static NSNumber FromBoolean(bool value) => new NSNumber(value ? 1 : 0);
+        public static NSNumber FromBoolean(bool value) => new NSNumber(value ? 1 : 0, true);
 
         public override string ToString() => value.ToString();
 

@@ -2,6 +2,11 @@ namespace Daldevel.Utils
 {
     public static class FileUtils
     {
+        public static string ReadAllText(string path)
+        {
+            return File.ReadAllText(path);
+        }
+
         public static string Combine(params string[] paths)
         {
             return Path.Combine(paths);

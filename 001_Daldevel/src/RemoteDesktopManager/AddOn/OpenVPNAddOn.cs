@@ -28,6 +28,13 @@ namespace RemoteDesktopManager.AddOn
         private readonly string configurationsDirectoryPath;
         private readonly string preferencesPath;
 
+        public OpenVPNAddOn()
+        {
+            var home = Environment.GetEnvironmentVariable("HOME");
+            configurationsDirectoryPath = Path.Combine(home, "Library/Application Support/Tunnelblick/Configurations");
+            preferencesPath = Path.Combine(home, "Library/Preferences/net.tunnelblick.tunnelblick.plist");
+        }
+
         /// <summary>
         /// The add-on identifier.
         /// </summary>

@@ -22,6 +22,14 @@ namespace RemoteDesktopManager.AddOn
         private const string APPLICATION_EXECUTABLE = "Contents/MacOS/OpenVPN Connect";
         private readonly string configurationPath;
 
+        /// <summary>
+        /// The client keeps its profiles in a JSON state file.
+        /// </summary>
+        public OpenVPNConnectAddOnOpener()
+        {
+            configurationPath = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "Library/Application Support/OpenVPN Connect/config.json");
+        }
+
         /// <inheritdoc />
         public override bool Close(string vpnName, string parameters, Connection connection)
         {

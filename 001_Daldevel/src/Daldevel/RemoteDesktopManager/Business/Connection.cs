@@ -80,6 +80,8 @@ public class Connection : ISession
 
     public PlayListConnection PlayList { get; set; } = new PlayListConnection();
 
+    public AddOnConnection AddOn { get; set; } = new AddOnConnection();
+
     public List<PasswordHistoryItem> PasswordHistory { get; set; } = [];
 
     /// <summary>
@@ -146,6 +148,11 @@ public class Connection : ISession
     }
 
     public string GetNameFormatted() => Name;
+
+    /// <summary>
+    /// The name with the main group's path before it.
+    /// </summary>
+    public string GetNameFull() => string.IsNullOrEmpty(GroupMain) ? Name : GroupMain + "\\" + Name;
 
     public void ResetGroupMain(string group)
     {

@@ -19,7 +19,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string GetConnectionPath(Connection connection)
         {
-            return string.IsNullOrEmpty(connection.GroupMain) ? connection.Name : connection.GroupMain + "\\" + connection.Name;
+            return connection.GetNameFull();
         }
 
         /// <summary>

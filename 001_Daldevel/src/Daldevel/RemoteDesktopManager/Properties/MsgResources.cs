@@ -17,6 +17,7 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string TrialExpireInXDaysTrayNotifier => "Your trial expires in {0} days.";
         public static string TryingToReachHostOnPortX => "Trying to reach the host on port {0}...";
         public static string UnableToExecuteMacroXYouDoNotHaveTheRequiredRights => "Unable to execute the macro {0}: you do not have the required rights.";
+        public static string UnableToFindTheExecutable => "Unable to find the executable.";
         public static string UnableToFindTheXApplicationMakeSureItSInstalled => "Unable to find the {0} application. Make sure it is installed.";
         public static string UnableToRenameXList => "Unable to rename the list {0}.";
         public static string UnableToSaveXList => "Unable to save the list {0}.";
