@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business;
 
@@ -131,10 +132,7 @@ public class Connection : ISession
     /// </summary>
     public Connection Clone(bool changeId = false, bool includeSubConnection = true)
     {
-        var serializer = new XmlSerializer(typeof(Connection));
-        var writer = new StringWriter();
-        serializer.Serialize(writer, this);
-        var clone = (Connection)serializer.Deserialize(new StringReader(writer.ToString()));
+        var clone = (Connection)SerializationManager.LoadObjectFromString(SerializationManager.SaveObjectToString(this), typeof(Connection), false, null);
         if (!includeSubConnection)
         {
             clone.SubConnections.Clear();

@@ -1,4 +1,4 @@
-using System.Xml.Serialization;
+using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Data;
 
@@ -36,8 +36,6 @@ public class CiscoAnyConnectVPNConfiguration
         CustomPrompt,
         CustomPromptSMS
     }
-
-    private static readonly XmlSerializer serializer = new XmlSerializer(typeof(CiscoAnyConnectVPNConfiguration));
 
     public string Host { get; set; }
 
@@ -108,20 +106,8 @@ public class CiscoAnyConnectVPNConfiguration
             return new CiscoAnyConnectVPNConfiguration();
         }
 
-        try
-        {
-            return (CiscoAnyConnectVPNConfiguration)serializer.Deserialize(new StringReader(xml));
-        }
-        catch (InvalidOperationException)
-        {
-            return null;
-        }
+        return (CiscoAnyConnectVPNConfiguration)SerializationManager.LoadObjectFromString(xml, typeof(CiscoAnyConnectVPNConfiguration), true, null);
     }
 
-    public string ToXml()
-    {
-        var writer = new StringWriter();
-        serializer.Serialize(writer, this);
-        return writer.ToString();
-    }
+    public string ToXml() => SerializationManager.SaveObjectToString(this);
 }

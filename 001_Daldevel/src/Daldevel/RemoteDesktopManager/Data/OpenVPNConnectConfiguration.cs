@@ -1,4 +1,4 @@
-using System.Xml.Serialization;
+using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Data;
 
@@ -14,8 +14,6 @@ public enum OpenVPNConnectProfileType
 /// </summary>
 public class OpenVPNConnectConfiguration
 {
-    private static readonly XmlSerializer serializer = new XmlSerializer(typeof(OpenVPNConnectConfiguration));
-
     public OpenVPNConnectProfileType ProfileType { get; set; }
 
     public string ProfilePath { get; set; }
@@ -28,13 +26,8 @@ public class OpenVPNConnectConfiguration
 
     public static OpenVPNConnectConfiguration FromXml(string xml)
     {
-        return string.IsNullOrEmpty(xml) ? new OpenVPNConnectConfiguration() : (OpenVPNConnectConfiguration)serializer.Deserialize(new StringReader(xml));
+        return string.IsNullOrEmpty(xml) ? new OpenVPNConnectConfiguration() : (OpenVPNConnectConfiguration)SerializationManager.LoadObjectFromString(xml, typeof(OpenVPNConnectConfiguration), false, null);
     }
 
-    public string ToXml()
-    {
-        var writer = new StringWriter();
-        serializer.Serialize(writer, this);
-        return writer.ToString();
-    }
+    public string ToXml() => SerializationManager.SaveObjectToString(this);
 }

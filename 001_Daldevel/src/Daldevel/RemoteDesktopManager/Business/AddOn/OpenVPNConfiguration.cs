@@ -1,4 +1,4 @@
-using System.Xml.Serialization;
+using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business.AddOn;
 
@@ -31,8 +31,6 @@ public class OpenVPNCredentialsParameters
 /// </summary>
 public class OpenVPNConfiguration
 {
-    private static readonly XmlSerializer serializer = new XmlSerializer(typeof(OpenVPNConfiguration));
-
     public string Name { get; set; }
 
     /// <summary>
@@ -54,13 +52,8 @@ public class OpenVPNConfiguration
 
     public static OpenVPNConfiguration FromXml(string xml)
     {
-        return string.IsNullOrEmpty(xml) ? new OpenVPNConfiguration() : (OpenVPNConfiguration)serializer.Deserialize(new StringReader(xml));
+        return string.IsNullOrEmpty(xml) ? new OpenVPNConfiguration() : (OpenVPNConfiguration)SerializationManager.LoadObjectFromString(xml, typeof(OpenVPNConfiguration), false, null);
     }
 
-    public string ToXml()
-    {
-        var writer = new StringWriter();
-        serializer.Serialize(writer, this);
-        return writer.ToString();
-    }
+    public string ToXml() => SerializationManager.SaveObjectToString(this);
 }

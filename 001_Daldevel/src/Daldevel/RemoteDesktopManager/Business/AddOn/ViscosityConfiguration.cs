@@ -1,4 +1,4 @@
-using System.Xml.Serialization;
+using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business.AddOn;
 
@@ -7,19 +7,12 @@ namespace Daldevel.RemoteDesktopManager.Business.AddOn;
 /// </summary>
 public class ViscosityConfiguration
 {
-    private static readonly XmlSerializer serializer = new XmlSerializer(typeof(ViscosityConfiguration));
-
     public string ConnectionName { get; set; }
 
     public static ViscosityConfiguration FromXml(string xml)
     {
-        return string.IsNullOrEmpty(xml) ? new ViscosityConfiguration() : (ViscosityConfiguration)serializer.Deserialize(new StringReader(xml));
+        return string.IsNullOrEmpty(xml) ? new ViscosityConfiguration() : (ViscosityConfiguration)SerializationManager.LoadObjectFromString(xml, typeof(ViscosityConfiguration), false, null);
     }
 
-    public string ToXml()
-    {
-        var writer = new StringWriter();
-        serializer.Serialize(writer, this);
-        return writer.ToString();
-    }
+    public string ToXml() => SerializationManager.SaveObjectToString(this);
 }
