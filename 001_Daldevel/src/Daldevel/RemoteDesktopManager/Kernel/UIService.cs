@@ -56,12 +56,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static string GetBatchActionCustomAppleScript()
         {
-            var field = new NSTextField();
-            var alert = new NSAlert { MessageText = UIResources.mnuCustomAppleScript, InformativeText = UIResources.lblEnterAppleScript, AccessoryView = field };
-            alert.AddButton(UIResources.btnOK);
-            alert.AddButton(UIResources.btnCancel);
-
-            return alert.RunModal() == 1000 ? field.StringValue : null;
+            return PromptText(UIResources.mnuCustomAppleScript, UIResources.lblEnterAppleScript);
         }
 
         /// <summary>
@@ -77,12 +72,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         /// </summary>
         public static string ShowCiscoAnyConnectVPNSecondPasswordCustomPrompt(Data.CiscoAnyConnectVPNConfiguration configuration)
         {
-            var field = new NSTextField();
-            var alert = new NSAlert { MessageText = configuration?.SecondPasswordCustomPrompt ?? UIResources.lblSecondPassword, AccessoryView = field };
-            alert.AddButton(UIResources.btnOK);
-            alert.AddButton(UIResources.btnCancel);
-
-            return alert.RunModal() == 1000 ? field.StringValue : null;
+            return PromptText(configuration?.SecondPasswordCustomPrompt ?? UIResources.lblSecondPassword, null);
         }
 
         /// <summary>
@@ -111,16 +101,13 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         /// </summary>
         public static ConnectionPlayList ShowEditPlayList(ConnectionPlayList playList)
         {
-            var field = new NSTextField { StringValue = playList.Name ?? string.Empty };
-            var alert = new NSAlert { MessageText = UIResources.lblPlayList, InformativeText = UIResources.lblName, AccessoryView = field };
-            alert.AddButton(UIResources.btnOK);
-            alert.AddButton(UIResources.btnCancel);
-            if (alert.RunModal() != 1000)
+            var name = PromptText(UIResources.lblPlayList, UIResources.lblName, playList.Name ?? string.Empty);
+            if (name == null)
             {
                 return null;
             }
 
-            playList.Name = field.StringValue;
+            playList.Name = name;
             return playList;
         }
 
@@ -158,12 +145,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         /// </summary>
         public static string PromptTwoFactorCode(string factorName)
         {
-            var field = new NSTextField();
-            var alert = new NSAlert { MessageText = factorName, InformativeText = UIResources.lblTwoFactorCode, AccessoryView = field };
-            alert.AddButton(UIResources.btnOK);
-            alert.AddButton(UIResources.btnCancel);
-
-            return alert.RunModal() == 1000 ? field.StringValue : null;
+            return PromptText(factorName, UIResources.lblTwoFactorCode);
         }
 
         /// <summary>
@@ -255,24 +237,18 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         /// </summary>
         public static bool PromptBeforeConnectionMessage(ConnectionEvents events)
         {
-            var hasPassCode = !string.IsNullOrEmpty(events.BeforeConnectionPassCode);
-            var field = new NSTextField();
-            var alert = new NSAlert { MessageText = events.BeforeConnectionPromptMessage, InformativeText = hasPassCode ? UIResources.lblPassCode : null, AccessoryView = hasPassCode ? field : null };
-            alert.AddButton(UIResources.btnOK);
-            alert.AddButton(UIResources.btnCancel);
+            if (string.IsNullOrEmpty(events.BeforeConnectionPassCode))
+            {
+                return ShowAlert(events.BeforeConnectionPromptMessage, null, UIResources.btnOK, UIResources.btnCancel) == 0;
+            }
 
-            return alert.RunModal() == 1000 && (!hasPassCode || field.StringValue == events.BeforeConnectionPassCode);
+            return PromptText(events.BeforeConnectionPromptMessage, UIResources.lblPassCode) == events.BeforeConnectionPassCode;
         }
 
         public static IBeforeConnectionPromptResult PromptBeforeConnectionMessageWithVariable(ConnectionEvents events, EventMessagePromptMode mode)
         {
-            var field = new NSTextField();
-            var alert = new NSAlert { MessageText = events.BeforeConnectionPromptMessage, InformativeText = UIResources.lblVariable, AccessoryView = field };
-            alert.AddButton(UIResources.btnOK);
-            alert.AddButton(UIResources.btnCancel);
-
-            var canceled = alert.RunModal() != 1000;
-            return new BeforeConnectionPromptResult { Canceled = canceled, Variable = canceled ? null : field.StringValue };
+            var variable = PromptText(events.BeforeConnectionPromptMessage, UIResources.lblVariable);
+            return new BeforeConnectionPromptResult { Canceled = variable == null, Variable = variable };
         }
 
         public static void ShowMessageWithAction(string message, string informativeText, string actionTitle, EventHandler action)
@@ -288,12 +264,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         /// </summary>
         public static string ShowLoginPassword(string title, Image image)
         {
-            var field = new NSTextField();
-            var alert = new NSAlert { MessageText = title, InformativeText = UIResources.lblPassword, AccessoryView = field };
-            alert.AddButton(UIResources.btnOK);
-            alert.AddButton(UIResources.btnCancel);
-
-            return alert.RunModal() == 1000 ? field.StringValue : null;
+            return PromptText(title, UIResources.lblPassword);
         }
 
         public static SslCertificateVerifyResponse ShowUntrustedCertificatePrompt(X509Certificate2 certificate)
@@ -301,6 +272,19 @@ namespace Daldevel.RemoteDesktopManager.Kernel
             var details = string.Format(UIResources.lblCertificateDetails, certificate.Issuer, certificate.NotAfter, certificate.Thumbprint);
             return (SslCertificateVerifyResponse)ShowAlert(string.Format(UIResources.lblUntrustedCertificate, certificate.Subject), details,
                 UIResources.btnAbort, UIResources.btnAcceptOnce, UIResources.btnAcceptPermanently);
+        }
+
+        /// <summary>
+        /// The text typed, or null when canceled.
+        /// </summary>
+        private static string PromptText(string message, string informativeText, string initialText = "")
+        {
+            var field = new NSTextField { StringValue = initialText };
+            var alert = new NSAlert { MessageText = message, InformativeText = informativeText, AccessoryView = field };
+            alert.AddButton(UIResources.btnOK);
+            alert.AddButton(UIResources.btnCancel);
+
+            return alert.RunModal() == 1000 ? field.StringValue : null;
         }
 
         /// <summary>
