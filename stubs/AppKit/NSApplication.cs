@@ -19,7 +19,14 @@ namespace AppKit
         public virtual void WillTerminate(NSNotification notification)
         {
         }
+
+        public virtual bool ContinueUserActivity(NSApplication application, NSUserActivity userActivity, ContinueUserActivityRestorationHandler restorationHandler)
+        {
+            return false;
+        }
     }
+
+    public delegate void ContinueUserActivityRestorationHandler(NSObject[] restorableObjects);
 
     public class NSApplication : NSObject
     {
@@ -59,16 +66,33 @@ namespace AppKit
 
         /// <summary>
         /// Without a running main loop (a library, a test), the action runs on the calling thread.
+        /// Otherwise the caller waits for the main loop to have run it, unless told not to wait.
         /// </summary>
-        internal static void RunOnMainLoop(Action action)
+        internal static void RunOnMainLoop(Action action, bool wait = true)
         {
             if (!running || Environment.CurrentManagedThreadId == mainThreadId)
             {
                 action();
             }
-            else
+            else if (!wait)
             {
                 mainQueue.Add(action);
+            }
+            else
+            {
+                using var done = new ManualResetEventSlim();
+                mainQueue.Add(() =>
+                {
+                    try
+                    {
+                        action();
+                    }
+                    finally
+                    {
+                        done.Set();
+                    }
+                });
+                done.Wait();
             }
         }
 

@@ -8,7 +8,7 @@ namespace Foundation
         NSTimer(double seconds, bool repeats, Action<NSTimer> action)
         {
             var period = TimeSpan.FromSeconds(seconds);
-            timer = new Timer(_ => InvokeOnMainThread(() => action(this)), null, period, repeats ? period : Timeout.InfiniteTimeSpan);
+            timer = new Timer(_ => AppKit.NSApplication.RunOnMainLoop(() => action(this), false), null, period, repeats ? period : Timeout.InfiniteTimeSpan);
         }
 
         public static NSTimer CreateRepeatingScheduledTimer(double seconds, Action<NSTimer> action) => new NSTimer(seconds, true, action);

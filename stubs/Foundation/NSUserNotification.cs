@@ -1,5 +1,5 @@
 // Stand-in for Foundation's NSUserNotification and NSUserNotificationCenter: a delivered notice is
-// printed and kept.
+// printed and kept. A click on a notice, which only the system makes, raises DidActivateNotification.
 using AppKit;
 
 namespace Foundation
@@ -25,10 +25,22 @@ namespace Foundation
 
         public List<NSUserNotification> DeliveredNotifications { get; } = new List<NSUserNotification>();
 
+        public event EventHandler<UNCDidActivateNotificationEventArgs> DidActivateNotification;
+
         public void DeliverNotification(NSUserNotification notification)
         {
             Console.WriteLine("[notice] {0}: {1}{2}", notification.Title, notification.InformativeText, notification.HasActionButton ? " [" + notification.ActionButtonTitle + "]" : string.Empty);
             DeliveredNotifications.Add(notification);
         }
+    }
+
+    public class UNCDidActivateNotificationEventArgs : EventArgs
+    {
+        public UNCDidActivateNotificationEventArgs(NSUserNotification notification)
+        {
+            Notification = notification;
+        }
+
+        public NSUserNotification Notification { get; }
     }
 }

@@ -1,10 +1,12 @@
 using System.Diagnostics;
+using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Serialization;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Utils;
+using Foundation;
 using Xunit;
 
 namespace Tests.RemoteDesktopManager
@@ -98,6 +100,34 @@ namespace Tests.RemoteDesktopManager
             OptionManager.Options.TrialStartDate = DateTime.Today.AddDays(-45);
             Assert.Equal(0, RegistrationManager.TrialRemainingDays);
             Assert.True(RegistrationManager.IsTrial);
+
+            OptionManager.Options.TrialStartDate = DateTime.Today.AddDays(365);
+            Assert.Equal(30, RegistrationManager.TrialRemainingDays);
+        }
+
+        [Fact]
+        public void AClickOnTheTrialNoticeOpensTheBuyPage()
+        {
+            var opened = Path.Combine(home, "opened");
+            File.WriteAllText(Path.Combine(home, "open"), "#!/bin/sh\necho \"$*\" > " + opened + "\n");
+            Process.Start("chmod", "+x " + Path.Combine(home, "open")).WaitForExit();
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", home + ":" + path);
+            var center = NSUserNotificationCenter.DefaultUserNotificationCenter;
+
+            try
+            {
+                TrayNotifierManager.Initialize();
+                var click = (EventHandler<UNCDidActivateNotificationEventArgs>)typeof(NSUserNotificationCenter).GetField("DidActivateNotification", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(center);
+                click(center, new UNCDidActivateNotificationEventArgs(center.DeliveredNotifications.Last()));
+                for (var i = 0; i < 50 && !File.Exists(opened); i++) Thread.Sleep(100);
+
+                Assert.StartsWith("https://daldevel.com/remote-desktop-manager/buy?", File.ReadAllText(opened));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
         }
 
         [Fact]

@@ -101,6 +101,7 @@ namespace Tests.RemoteDesktopManager
 
             Answer("1\n");
             EventManager.CheckEventSecurityWarning(entry);
+            OptionManager.LoadOptions();
             Answer("3\n");
             EventManager.CheckEventSecurityWarning(entry);
 

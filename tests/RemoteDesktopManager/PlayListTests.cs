@@ -1,3 +1,4 @@
+using AppKit;
 using CoreSpotlight;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
@@ -98,7 +99,7 @@ namespace Tests.RemoteDesktopManager
             Assert.Equal(2, index.Items.Length);
 
             NSUserActivity Result(Connection c) => new NSUserActivity("com.apple.corespotlightitem") { UserInfo = NSDictionary.FromObjectAndKey(new NSString(c.ID.ToString()), new NSString("kCSSearchableItemActivityIdentifier")) };
-            SpotlightManager.ContinueUserActivity(Result(web));
+            Assert.True(new global::RemoteDesktopManager.AppDelegate().ContinueUserActivity(NSApplication.SharedApplication, Result(web), null));
             Assert.True(OpenedConnectionManager.IsOpened(web));
             SpotlightManager.ContinueUserActivity(Result(credential));
             Assert.Contains("Password of admin: pw", output.ToString());

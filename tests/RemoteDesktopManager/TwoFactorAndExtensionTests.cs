@@ -1,7 +1,10 @@
+using System.Collections.Concurrent;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using AppKit;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using OtpNet;
@@ -47,6 +50,34 @@ namespace Tests.RemoteDesktopManager
             Assert.True(TwoFactorManager.ValidateDataSourceMode(info, dataSource));
             Answer((code == "000000" ? "111111" : "000000") + "\n1\n");
             Assert.False(TwoFactorManager.ValidateDataSourceMode(info, dataSource));
+        }
+
+        [Fact]
+        public void AWorkerThreadGetsTheCodeCheckedOnTheRunningMainLoop()
+        {
+            var secret = Base32Encoding.ToString(Encoding.ASCII.GetBytes("12345678901234567890"));
+            var info = new TwoFactorInfo { AuthenticationType = TwoFactorAuthenticationType.GoogleAuthenticator, IsConfigured = true, Secret = secret };
+            Answer(new Totp(Base32Encoding.ToBytes(secret)).ComputeTotp() + "\n1\n");
+            // This thread runs the stand-in's main loop as NSApplication.Main would, until the worker is done.
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+            var running = typeof(NSApplication).GetField("running", flags);
+            var queue = (BlockingCollection<Action>)typeof(NSApplication).GetField("mainQueue", flags).GetValue(null);
+            NSApplication.Init();
+            running.SetValue(null, true);
+            var valid = false;
+            new Thread(() =>
+            {
+                valid = TwoFactorManager.Validate(info);
+                queue.Add(() => running.SetValue(null, false));
+            }).Start();
+
+            foreach (var action in queue.GetConsumingEnumerable())
+            {
+                action();
+                if (!(bool)running.GetValue(null)) break;
+            }
+
+            Assert.True(valid);
         }
 
         static byte[] Zlib(byte[] data)

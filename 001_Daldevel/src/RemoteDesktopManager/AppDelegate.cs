@@ -22,7 +22,14 @@ namespace RemoteDesktopManager
             Daldevel.RemoteDesktopManager.Services.Application.StartTick();
             TrayNotifierManager.Initialize();
             PlayListManager.OpenPlayListOnStartup();
+            PrivateConnectionManager.Refresh();
             SpotlightManager.LoadItemInSpotlight();
+        }
+
+        public override bool ContinueUserActivity(NSApplication application, NSUserActivity userActivity, ContinueUserActivityRestorationHandler restorationHandler)
+        {
+            SpotlightManager.ContinueUserActivity(userActivity);
+            return true;
         }
 
         public override void WillTerminate(NSNotification notification)

@@ -49,6 +49,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
             SerializationManager.SaveObjectToFile(FileManager.OptionsFileName, Options);
         }
 
+        /// <summary>
+        /// Saves the options when the extension is theirs, not one that a file is being read into.
+        /// </summary>
+        public static void SaveExtension(OptionExtension extension)
+        {
+            if (options?.Extension == extension)
+            {
+                SaveOptions();
+            }
+        }
+
         public static void SaveOptionsSensitive()
         {
             SerializationManager.SaveObjectToFile(FileManager.OptionsSensitiveFileName, OptionSensitive);

@@ -17,6 +17,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void Initialize()
         {
+            NSUserNotificationCenter.DefaultUserNotificationCenter.DidActivateNotification += (sender, e) =>
+            {
+                if (e.Notification.UserInfo?["action"] is NSNumber action)
+                {
+                    ExecuteNotificationAction((NotificationAction)action.Int32Value);
+                }
+            };
             NotifyTrial();
         }
 

@@ -1,3 +1,5 @@
+using Daldevel.RemoteDesktopManager.Managers;
+
 namespace Daldevel.RemoteDesktopManager.Business.Options;
 
 public enum EventMessagePromptMode
@@ -19,5 +21,18 @@ public class EventHash
 
 public class OptionExtension
 {
-    public EventHash[] EventHash { get; set; } = [];
+    private EventHash[] eventHash = [];
+
+    /// <summary>
+    /// The user's approvals are saved as soon as they change.
+    /// </summary>
+    public EventHash[] EventHash
+    {
+        get => eventHash;
+        set
+        {
+            eventHash = value;
+            OptionManager.SaveExtension(this);
+        }
+    }
 }
