@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Security;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Serialization;
@@ -81,6 +83,30 @@ namespace Tests.RemoteDesktopManager
             Assert.False(ApplicationManager.ShowCertificatePrompt(third));
             OptionManager.OptionSensitive.ApplicationKnownCertificates.Add(third.Thumbprint);
             Assert.False(ApplicationManager.ValidateCertificate(third, new X509Chain(), false));
+        }
+
+        [Fact]
+        public void AFailedHttpsCertificateIsAskedAboutAtTheNextTick()
+        {
+            Assert.Null(ApplicationManager.InitializePhaseOne([]));
+            var https = ServicePointManager.ServerCertificateValidationCallback;
+            var tick = (Action)typeof(Daldevel.RemoteDesktopManager.Services.Application).GetField("Tick", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.True(https(null, first, new X509Chain(), SslPolicyErrors.None));
+            Assert.False(https(null, first, new X509Chain(), SslPolicyErrors.RemoteCertificateChainErrors));
+
+            Answer("3\n");
+            tick();
+
+            Assert.Contains("The certificate of CN=a.untrusted.example.test is not trusted.", output.ToString());
+            Assert.True(https(null, first, new X509Chain(), SslPolicyErrors.RemoteCertificateChainErrors));
+        }
+
+        [Fact]
+        public void AMalformedDistinguishedNameIsRefused()
+        {
+            Assert.True(CertificateManager.ValidateDN("CN=host.example.test, O=Example"));
+            Assert.False(CertificateManager.ValidateDN("XYZ"));
+            Assert.False(CertificateManager.ValidateDN("CN=\"unterminated"));
         }
 
         [Fact]

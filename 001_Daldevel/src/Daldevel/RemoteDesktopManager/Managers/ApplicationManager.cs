@@ -9,6 +9,8 @@ using System.Reflection;
 using Daldevel.Utils;
 using System.Runtime.InteropServices;
 using System.Linq;
+using System.Net;
+using System.Net.Security;
 using Daldevel.Business.BackupManagement;
 using Daldevel.Compression;
 using Daldevel.RemoteDesktopManager.Business;
@@ -128,6 +130,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             OptionManager.LoadOptions();
 
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == SslPolicyErrors.None || ValidateCertificate(certificate, chain);
+            Services.Application.Tick += ShowPendingCertificatePrompts;
+
 			DaldevelProtocols.SslCertificateKnownHostsPath = FileManager.CurrentSSLCertificateKnownHostFileName;
 			
 			var app = AppKit.NSApplication.SharedApplication;
@@ -139,6 +144,28 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			};
 			
             return null;
+        }
+
+        /// <summary>
+        /// Asks about each certificate that failed while prompting was on; until it is asked, the
+        /// certificate stays refused.
+        /// </summary>
+        private static void ShowPendingCertificatePrompts()
+        {
+            X509Certificate2[] pending;
+            lock (certificateLock)
+            {
+                pending = pendingCertificatePrompts.Values.Select(p => p.Item1).ToArray();
+            }
+
+            foreach (var cert in pending)
+            {
+                ShowCertificatePrompt(cert);
+                lock (certificateLock)
+                {
+                    pendingCertificatePrompts.Remove(cert.Thumbprint);
+                }
+            }
         }
 
         public static bool ShowCertificatePrompt(X509Certificate2 cert)

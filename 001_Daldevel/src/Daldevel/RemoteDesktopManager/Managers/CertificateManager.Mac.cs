@@ -123,7 +123,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 X500DistinguishedName dn = new X500DistinguishedName(distinguishedName);
                 return true;
             }
-            catch (CryptographicException ex)
+            catch (Exception ex) when (ex is CryptographicException || ex is FormatException || ex is IndexOutOfRangeException)
             {
                 UIService.ShowValidationMessage(ex.Message);
             }
