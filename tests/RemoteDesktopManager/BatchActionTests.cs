@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Managers;
 using Xunit;
 
 namespace Tests.RemoteDesktopManager
@@ -21,6 +22,19 @@ namespace Tests.RemoteDesktopManager
             Assert.Equal(new[] { BatchActionResultStatus.Success, BatchActionResultStatus.Success }, results.Select(r => r.Status).ToArray());
             Assert.All(entries.Take(2).Select(Saved), c => Assert.Equal(("[UserName]", "[Password]"), (c.Web.UserNameControlId, c.Web.PasswordControlId)));
             Assert.Null(Saved(entries[2]).Web.UserNameControlId);
+        }
+
+        [Fact]
+        public void AVaultEntryIsSavedToTheVault()
+        {
+            PrivateConnectionManager.DataSource.SaveConnection(Entry(ConnectionType.WebBrowser, "mine"));
+            PrivateConnectionManager.Refresh();
+
+            var results = Run(new BatchActionAutomaticWeb(), PrivateConnectionManager.Connections);
+
+            Assert.Equal(BatchActionResultStatus.Success, Assert.Single(results).Status);
+            Assert.Equal("[UserName]", PrivateConnectionManager.DataSource.LoadConnections().Single().Web.UserNameControlId);
+            Assert.False(File.Exists(dataSource.FileName));
         }
 
         [Fact]
@@ -161,17 +175,18 @@ namespace Tests.RemoteDesktopManager
             Process.Start("chmod", "+x " + arp).WaitForExit();
             var path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", home + ":" + path);
-            var entries = Save(new Connection { Host = own.Address.ToString() }, new Connection { Host = "192.0.2.77:3389" }, new Connection { Host = "192.0.2.78" });
+            var entries = Save(new Connection { Host = own.Address.ToString() }, new Connection { Host = "192.0.2.77:3389" }, new Connection { Host = "192.0.2.78" }, new Connection { ConnectionType = ConnectionType.TerminalSSHShell, Terminal = { Host = "192.0.2.77" } });
 
             try
             {
                 var results = Run(new BatchActionDetectMacAddress(), entries);
 
-                Assert.Equal(new[] { BatchActionResultStatus.Success, BatchActionResultStatus.Success, BatchActionResultStatus.Error }, results.Select(r => r.Status).ToArray());
+                Assert.Equal(new[] { BatchActionResultStatus.Success, BatchActionResultStatus.Success, BatchActionResultStatus.Error, BatchActionResultStatus.Success }, results.Select(r => r.Status).ToArray());
                 Assert.Equal(string.Join(":", own.n.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("x2"))), Saved(entries[0]).MetaInformation.MAC);
                 Assert.Equal("02:00:00:00:00:77", Saved(entries[1]).MetaInformation.MAC);
                 Assert.Equal("The MAC address could not be detected.", results[2].Message);
                 Assert.Null(Saved(entries[2]).MetaInformation.MAC);
+                Assert.Equal("02:00:00:00:00:77", Saved(entries[3]).MetaInformation.MAC);
             }
             finally
             {

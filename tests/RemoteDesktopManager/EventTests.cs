@@ -64,6 +64,22 @@ namespace Tests.RemoteDesktopManager
         }
 
         [Fact]
+        public void OpeningStopsAtAWrongPassCodeOrACancelledRiskyEvent()
+        {
+            var guarded = new Connection { Events = { BeforeConnectionMessagePromptMode = EventMessagePromptMode.NoPrompt, BeforeConnectionPassCode = "1234", BeforeConnection = { PromptMessage = "Production!" } } };
+            Answer("0000\n1\n");
+            ConnectionManager.OpenConnection(guarded, new OpenConnectionParameter());
+            Assert.False(OpenedConnectionManager.IsOpened(guarded));
+
+            dataSource.Settings.RiskyEvents = RiskyEvents.Prompt;
+            var risky = Entry(new ConnectionEventInfo { EventType = ConnectionEventType.OpenApp, CommandLine = "true" });
+            Answer("3\n");
+            ConnectionManager.OpenConnection(risky, new OpenConnectionParameter());
+            Assert.Contains("3) Cancel", output.ToString());
+            Assert.False(OpenedConnectionManager.IsOpened(risky));
+        }
+
+        [Fact]
         public void TheRiskyEventPolicyDecidesWhetherEventsRun()
         {
             var marker = Path.Combine(home, "ran");
@@ -159,14 +175,19 @@ namespace Tests.RemoteDesktopManager
         [Fact]
         public void TheTypingMacroIsTypedAfterItsDelay()
         {
-            var entry = new Connection { Name = "web", ConnectionType = ConnectionType.WebBrowser, Events = { AfterConnectionTypingMacroEnabled = true, AfterConnectionTypingMacro = "admin{TAB}", AfterConnectionTypingMacroInitialDelay = 0.3 } };
+            var entry = new Connection { Name = "web", ConnectionType = ConnectionType.WebBrowser, Password = "s3cret", AllowPasswordVariable = true, Events = { AfterConnectionTypingMacroEnabled = true, AfterConnectionTypingMacro = "admin{TAB}$PASSWORD$", AfterConnectionTypingMacroInitialDelay = 0.3 } };
 
             Assert.True(EventManager.ExecuteOnAfterConnect(entry, EngineCurrencyManager.DataSourceEngine));
             Assert.DoesNotContain("keystroke", output.ToString());
             Thread.Sleep(1500);
 
             Assert.Contains("[notice] Remote Desktop Manager: Executing the macro for web", output.ToString());
-            Assert.Contains("\tkeystroke \"admin\"\n\tkey code 48\n", output.ToString());
+            Assert.Contains("\tkeystroke \"admin\"\n\tkey code 48\n\tkeystroke \"$PASSWORD$\"\n", output.ToString());
+
+            dataSource.Context.AllowSendKeyPassword = true;
+            EventManager.ExecuteOnAfterConnect(entry, EngineCurrencyManager.DataSourceEngine);
+            Thread.Sleep(1500);
+            Assert.Contains("\tkeystroke \"s3cret\"\n", output.ToString());
         }
     }
 }

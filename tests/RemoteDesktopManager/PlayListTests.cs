@@ -59,13 +59,29 @@ namespace Tests.RemoteDesktopManager
         }
 
         [Fact]
+        public void AnUnnamedListInsideAnotherOpensButNotItself()
+        {
+            dataSource.Context.IsAdministrator = true;
+            var leaf = new Connection { Name = "leaf" };
+            var inner = new Connection { Name = "inner", ConnectionType = ConnectionType.PlayList };
+            Save(leaf, inner);
+            inner.PlayList.ConnectionPlayList = new ConnectionPlayList(string.Empty, [Item(leaf), Item(inner)]);
+            Save(inner);
+
+            PlayListManager.ExecutePlayList(new ConnectionPlayList(string.Empty, [Item(inner)]), OpenConnectionMode.Default);
+
+            Assert.True(OpenedConnectionManager.IsOpened(leaf));
+            ConnectionManager.CloseConnection(leaf);
+        }
+
+        [Fact]
         public void TheLastOpenedSessionsReopenAtStartInTheirModes()
         {
             dataSource.Context.IsAdministrator = true;
             var tab = new Connection { Name = "tab" };
             var window = new Connection { Name = "window" };
             Save(tab, window);
-            ConnectionManager.OpenConnection(tab, new OpenConnectionParameter(OpenConnectionMode.Embedded));
+            PlayListManager.ExecutePlayList(new ConnectionPlayList("Tabs", [Item(tab, OpenConnectionMode.Embedded)]), OpenConnectionMode.Default);
             PlayListManager.SaveOpenedConnections();
             ConnectionManager.CloseConnection(tab);
             var saved = PlayListManager.GetPlayList(PlayListManager.LastOpenedTabPlayListName);

@@ -128,11 +128,12 @@ public class Connection : ISession
     public ConnectionMetaInformation MetaInformation { get; set; } = new ConnectionMetaInformation();
 
     /// <summary>
-    /// A deep copy through XML, with new IDs when asked.
+    /// A deep copy through XML, with new IDs when asked; it stays in the entry's data source.
     /// </summary>
     public Connection Clone(bool changeId = false, bool includeSubConnection = true)
     {
         var clone = (Connection)SerializationManager.LoadObjectFromString(SerializationManager.SaveObjectToString(this), typeof(Connection), false, null);
+        clone.DataSourceID = DataSourceID;
         if (!includeSubConnection)
         {
             clone.SubConnections.Clear();

@@ -58,7 +58,8 @@ public class ConnectionPlayListItem
 }
 
 /// <summary>
-/// A named list of entries that open together. Lists are the same list when their names are.
+/// A named list of entries that open together. Lists are the same list when their names are; an
+/// unnamed list is the same only as a list of the same entries.
 /// </summary>
 public class ConnectionPlayList
 {
@@ -97,9 +98,11 @@ public class ConnectionPlayList
 
     public string ImageMD5 { get; set; }
 
-    public override bool Equals(object obj) => obj is ConnectionPlayList other && other.Name == Name;
+    public override bool Equals(object obj) => obj is ConnectionPlayList other && (string.IsNullOrEmpty(Name) && string.IsNullOrEmpty(other.Name)
+        ? other.List.Select(i => i.ConnectionID).SequenceEqual(List.Select(i => i.ConnectionID))
+        : other.Name == Name);
 
-    public override int GetHashCode() => Name?.GetHashCode() ?? 0;
+    public override int GetHashCode() => string.IsNullOrEmpty(Name) ? 0 : Name.GetHashCode();
 }
 
 /// <summary>

@@ -1,22 +1,13 @@
-using System.Windows.Forms;
-
 namespace Daldevel.RemoteDesktopManager.Controls
 {
     /// <summary>
-    /// Shows the wait cursor until disposed.
+    /// Marks work that keeps the main thread busy. macOS shows its busy cursor by itself while the
+    /// main thread works, so there is nothing to set or restore.
     /// </summary>
     public sealed class WaitCursor : IDisposable
     {
-        readonly Cursor previous = Cursor.Current;
-
-        public WaitCursor()
-        {
-            Cursor.Current = Cursors.WaitCursor;
-        }
-
         public void Dispose()
         {
-            Cursor.Current = previous;
         }
     }
 }

@@ -55,7 +55,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static string ExtractHostName(Connection connection)
         {
-            var host = connection.ConnectionType == ConnectionType.WebBrowser ? connection.WebBrowserUrl : connection.Host;
+            var host = connection.ConnectionType switch
+            {
+                ConnectionType.WebBrowser => connection.WebBrowserUrl,
+                ConnectionType.TerminalAuto or ConnectionType.TerminalLocal or ConnectionType.TerminalSSHShell or ConnectionType.TerminalTelnet => connection.Terminal.Host,
+                ConnectionType.Putty => connection.Putty.Host,
+                ConnectionType.ITerm => connection.ITerm.Host,
+                _ => connection.Host
+            };
             if (string.IsNullOrEmpty(host))
             {
                 return host;

@@ -11,9 +11,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static ConnectionEngine PrivateVaultEngine => new ConnectionEngine(PrivateConnectionManager.DataSource);
 
+        /// <summary>
+        /// The engine of the entry's own data source: the private vault, or an open data source;
+        /// else the current one.
+        /// </summary>
         public static ConnectionEngine EngineOrDefault(Connection connection)
         {
-            return DataSourceEngine;
+            if (connection?.DataSourceID == PrivateConnectionManager.DataSource.ID)
+            {
+                return PrivateVaultEngine;
+            }
+
+            var dataSource = DataSourceManager.DataSources.FirstOrDefault(d => d.ID == connection?.DataSourceID);
+            return dataSource == null ? DataSourceEngine : new ConnectionEngine(dataSource);
         }
     }
 }

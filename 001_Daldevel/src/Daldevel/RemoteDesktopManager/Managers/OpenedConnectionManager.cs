@@ -54,11 +54,33 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// Unless the before-connect events stop it, the entry is listed as opened with its mode, and
-        /// its after-connect events run.
+        /// Unless the before-connect prompt, the risky-event policy or the before-connect events
+        /// stop it, the entry is listed as opened with its mode, and its after-connect events run.
         /// </summary>
         public static bool Open(Connection connection, OpenConnectionParameter parameter)
         {
+            if (!EventManager.ExecuteOnConnectionInit(connection))
+            {
+                return false;
+            }
+
+            try
+            {
+                if (EventManager.ContainsRiskyEvent(connection))
+                {
+                    EventManager.CheckEventSecurityWarning(connection);
+                }
+            }
+            catch (UserCancelConnectionException)
+            {
+                return false;
+            }
+
+            if (connection.Events.BeforeConnectionPromptMessageLate && !EventManager.PromptBeforeConnectionMessage(connection))
+            {
+                return false;
+            }
+
             if (!EventManager.ExecuteOnBeforeConnect(connection, null))
             {
                 return false;

@@ -17,9 +17,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         /// <summary>
         /// Delays are in milliseconds: one after each typed character, the other after each key.
+        /// $PASSWORD$ is typed as the entry's password only when allowed.
         /// </summary>
         public static void Send(string keys, int delay, int commandDelay, Connection connection, bool allowPassword)
         {
+            if (allowPassword && connection != null)
+            {
+                keys = keys?.Replace("$PASSWORD$", connection.Password);
+            }
+
             var script = new StringBuilder("tell application \"System Events\"\n");
             foreach (var part in Regex.Split(VariableManager.ExpandVariables(keys, connection) ?? string.Empty, @"(\{ENTER\}|\{TAB\})").Where(p => p.Length > 0))
             {

@@ -21,8 +21,11 @@ namespace Daldevel.RemoteDesktopManager.UI
             WriteNext();
             clearTimer = NSTimer.CreateScheduledTimer(delay, _ =>
             {
-                this.values.Clear();
-                NSPasteboard.GeneralPasteboard.ClearContents();
+                if (this.values.Count > 0)
+                {
+                    this.values.Clear();
+                    NSPasteboard.GeneralPasteboard.ClearContents();
+                }
             });
         }
 
