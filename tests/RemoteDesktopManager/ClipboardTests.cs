@@ -30,6 +30,11 @@ namespace Tests.RemoteDesktopManager
             Assert.Equal((@"Target\Db", 5432), saved.Where(c => c.Name == "db" && c.ID != second.ID).Select(c => (c.Group, c.HostPort)).Single());
             Assert.Single(Saved(first).PasswordHistory);
             Assert.Contains("2 entries imported.", output.ToString());
+
+            ClipboardManager.Copy([first], [first], new ConnectionCopyParameters());
+            Assert.Contains(first.ID.ToString(), ClipboardManager.GetText());
+            ClipboardManager.Copy([first], [first], new ConnectionCopyParameters { ChangeID = true });
+            Assert.DoesNotContain(first.ID.ToString(), ClipboardManager.GetText());
         }
 
         [Fact]

@@ -34,6 +34,15 @@ namespace Tests.RemoteDesktopManager
             Assert.Equal("copied", ClipboardManager.GetText());
 
             Assert.True(BeforeConnect(new ConnectionEventInfo { EventType = ConnectionEventType.EmbeddedPowerShellScript, EmbeddedPowerShellScript = "$RDM.Cancel = $true" }));
+
+            File.WriteAllText(Path.Combine(home, "pwsh"), "#!/bin/sh\nprintf '%s' \"$2\" > " + marker);
+            Process.Start("chmod", "+x " + Path.Combine(home, "pwsh")).WaitForExit();
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", home + ":" + path);
+            const string pwshScript = "# it's a note\nWrite-Host \"done\"";
+            Assert.True(BeforeConnect(new ConnectionEventInfo { EventType = ConnectionEventType.EmbeddedPowerShellScript, EmbeddedPowerShellScript = pwshScript, WaitForExit = true }));
+            Environment.SetEnvironmentVariable("PATH", path);
+            Assert.Equal(pwshScript, File.ReadAllText(marker));
         }
 
         [Fact]

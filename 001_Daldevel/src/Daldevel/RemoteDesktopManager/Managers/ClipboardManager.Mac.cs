@@ -121,7 +121,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             ActionManager.ResolveSensitivesAndPasswords(connections);
             foreach (Connection connection in connections)
             {
-                Connection entryCopy = SerializationManager.LoadObjectFromString(SerializationManager.SaveObjectToString(connection.Clone(changeId: !copyParameters.ChangeID, includeSubConnection: copyParameters.IncludeSubConnections)), typeof(Connection), true, null) as Connection;
+                Connection entryCopy = SerializationManager.LoadObjectFromString(SerializationManager.SaveObjectToString(connection.Clone(changeId: copyParameters.ChangeID, includeSubConnection: copyParameters.IncludeSubConnections)), typeof(Connection), true, null) as Connection;
                 if (entryCopy != null)
                 {
                     connectionsCopy.Add(entryCopy);

@@ -468,10 +468,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     return true;
 
                 case ConnectionEventType.EmbeddedPowerShellScript:
-                    // Double quotes are escaped and newlines become semicolons, so a multi-line
-                    // script runs as one command line. A CRLF leaves its carriage returns in
-                    // place.
-                    string script = info.EmbeddedPowerShellScript.Replace("\"", "\\\"").Replace("\n", ";");
+                    string script = info.EmbeddedPowerShellScript;
 
                     // Only scripts that mention $RDM run in-process, with the proxy bound to $RDM.
                     // Others go to an external pwsh process.
@@ -494,7 +491,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     }
                     else
                     {
-                        BusinessHelper.RunCommandLine("pwsh -c '" + script + "'", info.UseDefaultWorkingDirectory, null, info.WaitForExit, info.Timeout, info.RunAsAdmin, true, info.Pause, info.WaitBeforeStart);
+                        // The script is one single-quoted word of the shell's command line, so
+                        // each of its own single quotes closes the quoting, is escaped and reopens it.
+                        BusinessHelper.RunCommandLine("pwsh -c '" + script.Replace("'", "'\\''") + "'", info.UseDefaultWorkingDirectory, null, info.WaitForExit, info.Timeout, info.RunAsAdmin, true, info.Pause, info.WaitBeforeStart);
                     }
 
                     return true;
