@@ -92,6 +92,11 @@ namespace Tests.RemoteDesktopManager
             Assert.Equal(OpenConnectionMode.Embedded, OpenedConnectionManager.OpenedConnections.Single(o => o.ConnectionID == tab.ID).OpenConnectionMode);
             Assert.False(OpenedConnectionManager.IsOpened(window));
             ConnectionManager.CloseConnection(tab);
+
+            PlayListManager.SavePlayList(new ConnectionPlayList(PlayListManager.LastOpenedTabPlayListName, [Item(tab, OpenConnectionMode.Embedded), Item(tab, OpenConnectionMode.Embedded)]));
+            PlayListManager.OpenPlayListOnStartup();
+            Assert.Equal(OpenConnectionMode.Embedded, OpenedConnectionManager.OpenedConnections.First(o => o.ConnectionID == tab.ID).OpenConnectionMode);
+            ConnectionManager.CloseConnection(tab);
         }
 
         [Fact]
@@ -119,6 +124,7 @@ namespace Tests.RemoteDesktopManager
             Assert.True(OpenedConnectionManager.IsOpened(web));
             SpotlightManager.ContinueUserActivity(Result(credential));
             Assert.Contains("Password of admin: pw", output.ToString());
+            SpotlightManager.ContinueUserActivity(Result(new Connection { Name = "deleted" }));
             ConnectionManager.CloseConnection(web);
         }
     }

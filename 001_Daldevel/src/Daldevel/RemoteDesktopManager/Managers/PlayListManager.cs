@@ -31,10 +31,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static ConnectionPlayList ClonePlayList(ConnectionPlayList connectionPlayList,
             bool resetDataSourceID)
         {
-            // The entries array is passed through as is, so when resetDataSourceID is true the
-            // original's entries may be changed as well.
+            // The entries are copied, so resetting their data source leaves the original's alone.
             ConnectionPlayList clone = new ConnectionPlayList(connectionPlayList.Name,
-                connectionPlayList.List);
+                connectionPlayList.List.Select(item => new ConnectionPlayListItem(item.DataSourceID, item.ConnectionID, item.OpenConnectionMode, item.GroupMain, item.TabPageIndex)).ToArray());
 
             clone.Description = connectionPlayList.Description;
             clone.WaitTime = connectionPlayList.WaitTime;
@@ -248,9 +247,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static ConnectionPlayList[] GetPlayLists()
         {
-            // Only the first directory is read, and unlike GetPlayListNames it is not checked for
-            // existence, so a missing folder throws.
-            foreach (var directoryPath in FileManager.CurrentPlayListDirectories)
+            // Only the first directory that exists is read, as in GetPlayListNames.
+            foreach (var directoryPath in FileManager.CurrentPlayListDirectories.Where(Directory.Exists))
             {
                 var fileNames = Directory.GetFiles(directoryPath);
                 var list = new List<ConnectionPlayList>();
@@ -356,10 +354,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 playList.Name = newName;
                 // overwrite is false, so an existing file with the new name triggers a prompt; the
-                // old file is deleted only after the new one is saved.
+                // old file is deleted only after the new one is saved, and not when the save went
+                // to the same file, as a change of letter case does on a case-insensitive volume.
                 if (SavePlayList(playList, false))
                 {
-                    DeletePlayList(oldName);
+                    if (GetPlayList(oldName)?.Name != newName)
+                        DeletePlayList(oldName);
                     return true;
                 }
 
@@ -467,9 +467,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             foreach (var connectionPlayListItem in newConnectionPlayList.List)
             {
-                // SingleOrDefault throws when the saved list has the same connection ID twice.
+                // The same connection saved twice, from two tabs, takes the first one's mode.
                 var savedConnectionPlayListItem =
-                    savedConnectionPlayList.List.SingleOrDefault(item =>
+                    savedConnectionPlayList.List.FirstOrDefault(item =>
                         item.ConnectionID == connectionPlayListItem.ConnectionID);
                 if (savedConnectionPlayListItem != null)
                     connectionPlayListItem.OpenConnectionMode = savedConnectionPlayListItem.OpenConnectionMode;

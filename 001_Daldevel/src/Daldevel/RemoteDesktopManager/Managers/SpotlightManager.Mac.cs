@@ -17,9 +17,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (!string.IsNullOrEmpty(id))
             {
-                // The connection is used below without a null check, so the ID must still match a
-                // loaded connection.
+                // A result left in the index by a deleted or unloaded connection opens nothing.
                 var connection = EngineCurrencyManager.DataSourceEngine.FindConnection(id);
+                if (connection == null)
+                {
+                    return;
+                }
 
                 if (Kernel.UIService.ViewMode != ViewMode.Connections)
                 {
@@ -56,7 +59,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static async void LoadItemInSpotlight()
         {
-            searchableItems = new List<CSSearchableItem>();
+            // Each rebuild fills its own list and keeps it only when done, so a rebuild running at
+            // the same time, or UnlockApplication, never sees a list being filled.
+            var items = new List<CSSearchableItem>();
 
             var connections = new List<Connection>();
             // The connections are copied into a local list before the background task starts, so
@@ -107,16 +112,18 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         // A distant-future expiration keeps the items from expiring on their own.
                         connectionItem.ExpirationDate = NSDate.DistantFuture;
 
-                        searchableItems.Add(connectionItem);
+                        items.Add(connectionItem);
 
                     }
                 }
 
-                // Indexing is sent through ThreadManager.Invoke after the items are built on the
+                searchableItems = items;
+
+                // Indexing is sent through UIService.Invoke after the items are built on the
                 // background task.
                 Kernel.UIService.Invoke(() =>
                 {
-                    CSSearchableIndex.DefaultSearchableIndex.Index(searchableItems.ToArray(), (error) =>
+                    CSSearchableIndex.DefaultSearchableIndex.Index(items.ToArray(), (error) =>
                     {
                         if (error != null)
                             LogManager.LogSilentError(error.LocalizedDescription + " " + error.LocalizedFailureReason, true);
