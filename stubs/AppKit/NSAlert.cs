@@ -1,6 +1,6 @@
 // Stand-in for AppKit's NSAlert, NSView and NSTextField: an alert prints its message, informative
-// text, numbered buttons and text field on the console and reads the answer from standard input; at
-// the end of input it takes the first button.
+// text, numbered buttons and text field on the console and reads the answer from standard input; an
+// empty line leaves the field's text as it is, and at the end of input it takes the first button.
 using Foundation;
 
 namespace AppKit
@@ -42,8 +42,9 @@ namespace AppKit
             }
             if (AccessoryView is NSTextField field)
             {
-                Console.Write("text: ");
-                field.StringValue = Console.ReadLine() ?? field.StringValue;
+                Console.Write(field.StringValue.Length > 0 ? "text [" + field.StringValue + "]: " : "text: ");
+                var text = Console.ReadLine();
+                field.StringValue = string.IsNullOrEmpty(text) ? field.StringValue : text;
             }
             Console.Write("choice: ");
             var answer = Console.ReadLine();

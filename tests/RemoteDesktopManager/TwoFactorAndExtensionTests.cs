@@ -41,6 +41,8 @@ namespace Tests.RemoteDesktopManager
             DataSourceManager.DataSources.Add(dataSource);
             Answer(secret + "\n2\n");
             TwoFactorManager.EditDataSourceMFA(dataSource);
+            Answer("\n2\n");
+            TwoFactorManager.EditDataSourceMFA(dataSource);
             DataSourceManager.DataSources.Remove(dataSource);
             var info = SerializationManager.LoadObjectFromFile<DataSourceExporter>(Path.Combine(DataDirectory, "DataSources.xml"), false).DataSourceList.Single().Context.CustomSecurity.UserSettings.TwoFactorInfo;
             Assert.Equal((TwoFactorAuthenticationType.GoogleAuthenticator, secret), (info.AuthenticationType, info.Secret));
@@ -140,6 +142,7 @@ namespace Tests.RemoteDesktopManager
             Assert.Equal(ExtensionStatus.NeedUpdate, BrowserExtensionManager.ChromePluginState());
             Assert.Equal(ExtensionStatus.Installed, BrowserExtensionManager.FirefoxPluginState());
             Assert.Equal(ExtensionStatus.Installed, BrowserExtensionManager.SafariPluginState());
+            Assert.True(BrowserExtensionManager.IsSafariExtensionIntalled());
             Assert.Equal(ExtensionStatus.NotInstalled, BrowserExtensionManager.OperaPluginState());
         }
     }

@@ -153,7 +153,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         /// </summary>
         public static ITwoFactorConfigurationResult ShowTwoFactorConfiguration(TwoFactorAuthenticationType authenticationType, TwoFactorInfo info)
         {
-            var field = new NSTextField();
+            var field = new NSTextField { StringValue = (authenticationType == TwoFactorAuthenticationType.Duo ? info?.DuoUsername : info?.Secret) ?? string.Empty };
             var alert = new NSAlert { MessageText = UIResources.lblTwoFactor, InformativeText = UIResources.lblTwoFactorSecret, AccessoryView = field };
             var types = (TwoFactorAuthenticationType[])Enum.GetValues(typeof(TwoFactorAuthenticationType));
             foreach (var type in types)
@@ -168,7 +168,8 @@ namespace Daldevel.RemoteDesktopManager.Kernel
                 return new TwoFactorConfigurationResult { Canceled = true };
             }
 
-            var chosen = new TwoFactorInfo { AuthenticationType = types[index], IsConfigured = types[index] != TwoFactorAuthenticationType.None };
+            // The same method keeps the rest of its info.
+            var chosen = info?.AuthenticationType == types[index] ? info : new TwoFactorInfo { AuthenticationType = types[index], IsConfigured = types[index] != TwoFactorAuthenticationType.None };
             if (chosen.AuthenticationType == TwoFactorAuthenticationType.Duo)
             {
                 chosen.DuoUsername = field.StringValue;

@@ -50,11 +50,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void EditDataSourceMFA(BaseConnectionDataSource dataSource)
         {
-            // The dialog always opens with None and no existing info; settings are saved only when
-            // the user does not cancel.
-            var twoFactorResult = UIService.ShowTwoFactorConfiguration(TwoFactorAuthenticationType.None, null);
-
+            // The dialog opens with the data source's method and info; settings are saved only
+            // when the user does not cancel.
             var settings = dataSource.Context.CustomSecurity.UserSettings;
+
+            var twoFactorResult = UIService.ShowTwoFactorConfiguration(settings.TwoFactorInfo?.AuthenticationType ?? TwoFactorAuthenticationType.None, settings.TwoFactorInfo);
 
             if (!twoFactorResult.Canceled)
             {

@@ -473,14 +473,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// SafariExtensionFullPath ends in ".safariextz". A directory is looked for there, so a
-        /// package stored as a plain file reports false.
+        /// SafariExtensionFullPath ends in ".safariextz", the package's single archive file.
         /// </summary>
         public static bool IsSafariExtensionIntalled()
         {
             try
             {
-                if (Directory.Exists(SafariExtensionFullPath))
+                if (File.Exists(SafariExtensionFullPath))
                 {
                     return true;
                 }
