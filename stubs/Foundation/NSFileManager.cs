@@ -1,5 +1,5 @@
 // Stand-in for Foundation's NSFileManager: a copy of a file or a folder, which fails when the
-// destination exists or its folder does not.
+// destination exists or its folder does not, and the removal of one.
 namespace Foundation
 {
     public class NSFileManager : NSObject
@@ -16,6 +16,28 @@ namespace Foundation
                     throw new IOException("Cannot copy " + srcPath + " to " + dstPath);
                 }
                 CopyEntry(srcPath, dstPath);
+                return true;
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+            {
+                error = new NSError { LocalizedDescription = ex.Message };
+                return false;
+            }
+        }
+
+        public bool Remove(string path, out NSError error)
+        {
+            error = null;
+            try
+            {
+                if (Directory.Exists(path))
+                {
+                    Directory.Delete(path, true);
+                }
+                else
+                {
+                    File.Delete(path);
+                }
                 return true;
             }
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)

@@ -32,17 +32,25 @@ namespace Tests.RemoteDesktopManager
             var parameters = new OpenVPNConfiguration { Name = "Office", ConfigurationData = "client\nremote vpn.example.test 1194\n", AuthStoreCredentials = true }.ToXml();
             parameters = addOn.SetUserName(parameters, "alice", null);
             parameters = addOn.SetPassword(parameters, "pw \"1\"", null);
+            // The per-user folder holds the copy that an earlier open left.
+            var userCopy = Path.Combine("/Library/Application Support/Tunnelblick/Users", Environment.UserName, "Remote Desktop Manager - Office Test.tblk/Contents/Resources/Office.ovpn");
+            Directory.CreateDirectory(Path.GetDirectoryName(userCopy));
+            File.WriteAllText(userCopy, "client\nremote old.example.test 1194\n");
 
             Assert.Null(addOn.Open(parameters, null, null));
+            var copied = File.ReadAllText(userCopy);
+            Directory.Delete("/Library/Application Support/Tunnelblick", true);
 
             var profile = Path.Combine(home, "Library/Application Support/Tunnelblick/Configurations/Remote Desktop Manager - Office Test.tblk/Contents/Resources/Office.ovpn");
             Assert.Equal("client\nremote vpn.example.test 1194\n", File.ReadAllText(profile));
+            Assert.Equal(File.ReadAllText(profile), copied);
             var written = NSDictionary.FromFile(preferences);
             Assert.Equal("3", written["keyboardShortcut"].ToString());
             Assert.True(((NSNumber)written["Remote Desktop Manager - Office Test-skipWarningAboutDownroot"]).BoolValue);
             Assert.True(((NSNumber)written["Remote Desktop Manager - Office Test-useDownRootPlugin"]).BoolValue);
             Assert.Contains("tell application \"Tunnelblick\" to connect \"Remote Desktop Manager - Office Test\"", output.ToString());
             Assert.Contains("set value of text field 2 of tunnelblickLoginWindow to \"pw \\\"1\\\"\"", output.ToString());
+            Assert.Contains("\t\t\trepeat until (tunnelblickPassphraseWindow is not null) or (theDelay ≥ maxDelay)\n\t\t\t\tdelay 1\n", output.ToString());
         }
 
         [Fact]
@@ -66,7 +74,7 @@ namespace Tests.RemoteDesktopManager
         {
             var state = Path.Combine(home, "Library/Application Support/OpenVPN Connect/config.json");
             Directory.CreateDirectory(Path.GetDirectoryName(state));
-            var profiles = new JObject { ["profiles"] = new JObject { ["p1"] = new JObject { ["id"] = "profile-1", ["profileDisplayName"] = "Office VPN" } } };
+            var profiles = new JObject { ["profiles"] = new JObject { ["p1"] = new JObject { ["id"] = "profile-1", ["profileDisplayName"] = "Office VPN", ["filePath"] = Path.Combine(home, "imported.ovpn") } } };
             var imported = new JObject { ["persist:root"] = new JObject { ["status"] = profiles.ToString() }.ToString() };
             File.WriteAllText(Path.Combine(home, "imported.json"), imported.ToString());
             InstallExecutable(Path.Combine(home, "Applications/OpenVPN Connect.app/Contents/MacOS/OpenVPN Connect"),
@@ -85,6 +93,11 @@ namespace Tests.RemoteDesktopManager
             Assert.EndsWith(".ovpn --name=Office VPN", lines[0]);
             Assert.Equal(new[] { "--quit", "--minimize --connect-shortcut=profile-1", "--minimize --connect-shortcut=profile-1" }, lines.Skip(1).ToArray());
             Assert.Equal("Office VPN", first.Name);
+
+            // An inline profile with no name of its own is found by the entry's name it was imported under.
+            var unnamed = new OpenVPNConnectConfiguration { ProfileType = OpenVPNConnectProfileType.Data, ProfileData = "client\n" }.ToXml();
+            addOn.Open(unnamed, null, new Connection { Name = "Office VPN" }).Process.WaitForExit();
+            Assert.Equal("--connect-shortcut=profile-1", File.ReadAllLines(Log).Skip(4).Single());
 
             var missing = new OpenVPNConnectConfiguration { ProfileType = OpenVPNConnectProfileType.File, ProfilePath = Path.Combine(home, "none.ovpn") }.ToXml();
             Assert.Null(addOn.Open(missing, null, entry));

@@ -163,8 +163,20 @@ namespace RemoteDesktopManager.AddOn
 
             OpenVPNHelper.Export(cfg, resourcesDirectoryPath, false);
 
-            // We copy the connection file in order to link it to the current user.
-            Foundation.NSFileManager.DefaultManager.Copy(Path.Combine(configurationsDirectoryPath, connectionFilePath), Path.Combine("/Library/Application Support/Tunnelblick/Users", System.Environment.UserName, connectionFilePath), out var fileManagerError);
+            // We copy the connection file in order to link it to the current user. A copy that an
+            // earlier open left would keep its old settings, so it is removed first; when it cannot
+            // be, the open stops.
+            var userConnectionFilePath = Path.Combine("/Library/Application Support/Tunnelblick/Users", System.Environment.UserName, connectionFilePath);
+            if (Directory.Exists(userConnectionFilePath) && !Foundation.NSFileManager.DefaultManager.Remove(userConnectionFilePath, out var removeError))
+            {
+                UIService.ShowErrorMessage(removeError.LocalizedDescription);
+                return null;
+            }
+
+            if (!Foundation.NSFileManager.DefaultManager.Copy(Path.Combine(configurationsDirectoryPath, connectionFilePath), userConnectionFilePath, out var fileManagerError))
+            {
+                LogManager.LogSilentError(fileManagerError.LocalizedDescription);
+            }
 
             // While we cannot login yet, we want to force quit Tunnelblick to free any modal window.
             QuitTunnelblick();
@@ -358,6 +370,7 @@ namespace RemoteDesktopManager.AddOn
             // A key passphrase may be asked for after login, so the script waits for that window
             // as well.
             script.AppendLine("\t\t\trepeat until (tunnelblickPassphraseWindow is not null) or (theDelay ≥ maxDelay)");
+            script.AppendLine("\t\t\t\tdelay 1");
             script.AppendLine("\t\t\t\trepeat with tunnelblickWindow in windows");
             script.AppendLine("\t\t\t\t\tif name of tunnelblickWindow is equal to passphraseWindowName then");
             script.AppendLine("\t\t\t\t\t\tset tunnelblickPassphraseWindow to tunnelblickWindow");

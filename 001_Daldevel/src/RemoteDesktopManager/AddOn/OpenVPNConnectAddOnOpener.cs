@@ -88,6 +88,13 @@ namespace RemoteDesktopManager.AddOn
                 WorkingDirectory = fullPath,
             };
 
+            // An inline profile has no path to be found by, so with no name of its own it is looked
+            // up by the entry's name, which it is imported under.
+            if (cfg.ProfileType == OpenVPNConnectProfileType.Data && string.IsNullOrEmpty(cfg.ProfileName))
+            {
+                cfg.ProfileName = connection.GetNameFull();
+            }
+
             // Looking the profile up first means it is imported only once; later opens reuse the
             // stored id.
             var profileId = GetProfileId(cfg);
