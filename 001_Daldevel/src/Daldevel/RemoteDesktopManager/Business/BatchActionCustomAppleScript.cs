@@ -122,8 +122,6 @@ public class BatchActionCustomAppleScript : BaseBatchAction
 
         try
         {
-            // An exception leaves the descriptor null; errorInfo is then checked below and can
-            // turn Status back to Success if it is empty.
             eventDescriptor = script.ExecuteAndReturnError(out errorInfo);
         }
         catch (Exception e)
@@ -131,6 +129,7 @@ public class BatchActionCustomAppleScript : BaseBatchAction
             batchActionResult.Status = BatchActionResultStatus.Error;
             message.AppendLine(e.Message);
             batchActionResult.Message = message.ToString();
+            return;
         }
 
         if (eventDescriptor != null)

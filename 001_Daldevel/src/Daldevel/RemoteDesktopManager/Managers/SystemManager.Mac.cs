@@ -274,17 +274,20 @@ namespace Daldevel.RemoteDesktopManager.Managers
         #endregion
 
         /// <summary>
-        /// Two sysctl calls: the first, with a null buffer, writes the needed length into size; the
-        /// second fills a buffer of that length. Neither buffer is freed here.
+        /// Two sysctl calls: the first, with a null buffer, writes the needed length into size, a
+        /// size_t; the second fills a buffer of that length. Both buffers are freed here.
         /// </summary>
         private static string GetSystemPropertyStringValue(string property)
         {
-            var size = Marshal.AllocHGlobal(sizeof(int));
+            var size = Marshal.AllocHGlobal(IntPtr.Size);
             GetSystemProperty(property, IntPtr.Zero, size, IntPtr.Zero, 0);
-            var value = Marshal.AllocHGlobal(Marshal.ReadInt32(size));
+            var value = Marshal.AllocHGlobal(Marshal.ReadIntPtr(size));
             GetSystemProperty(property, value, size, IntPtr.Zero, 0);
 
-            return Marshal.PtrToStringAnsi(value);
+            var result = Marshal.PtrToStringAnsi(value);
+            Marshal.FreeHGlobal(value);
+            Marshal.FreeHGlobal(size);
+            return result;
         }
 
         /// <summary>
@@ -293,13 +296,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         private static long GetSystemPropertyLongValue(string property)
         {
-            var size = Marshal.AllocHGlobal(sizeof(int));
+            var size = Marshal.AllocHGlobal(IntPtr.Size);
             GetSystemProperty(property, IntPtr.Zero, size, IntPtr.Zero, 0);
-            var _size = Marshal.ReadInt32(size);
+            var _size = (int)Marshal.ReadIntPtr(size);
             var pointer = Marshal.AllocHGlobal(_size);
             GetSystemProperty(property, pointer, size, IntPtr.Zero, 0);
             var buffer = new byte[_size];
             Marshal.Copy(pointer, buffer, 0, _size);
+            Marshal.FreeHGlobal(pointer);
+            Marshal.FreeHGlobal(size);
 
             return BitConverter.ToInt64(buffer, 0);
         }

@@ -31,10 +31,10 @@ namespace Daldevel.RemoteDesktopManager.Utils
         /// </summary>
         public string Date
         {
-            get { return ManagedDate?.ToString(DATE_FORMAT) ?? string.Empty; }
-            // Empty or unparsable text becomes null, not an error. Parsing uses the current
-            // culture.
-            set { ManagedDate = DateTime.TryParse(value, out DateTime date) ? (DateTime?)date : null; }
+            get { return ManagedDate?.ToString(DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty; }
+            // Empty or unparsable text becomes null, not an error. Writing and parsing use the
+            // invariant culture, so any culture reads the same date.
+            set { ManagedDate = DateTime.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime date) ? (DateTime?)date : null; }
         }
 
         [XmlAnyElement]
