@@ -1,5 +1,5 @@
 // Stand-in for Foundation's NSFileManager: a copy of a file or a folder, which fails when the
-// destination exists or its folder does not, and the removal of one.
+// destination exists or its folder does not, and the removal of a folder.
 namespace Foundation
 {
     public class NSFileManager : NSObject
@@ -30,14 +30,7 @@ namespace Foundation
             error = null;
             try
             {
-                if (Directory.Exists(path))
-                {
-                    Directory.Delete(path, true);
-                }
-                else
-                {
-                    File.Delete(path);
-                }
+                Directory.Delete(path, true);
                 return true;
             }
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
