@@ -126,9 +126,9 @@ namespace RemoteDesktopManager.AddOn
                                 // client gets a path that may not exist.
                                 File.WriteAllText(destinationPath, cfg.ProfileData);
                             }
-                            catch (Exception _)
+                            catch (Exception ex)
                             {
-                                LogManager.LogSilentErrorWithoutErrorHandling(_);
+                                LogManager.LogSilentErrorWithoutErrorHandling(ex);
                             }
 
                             sb.Append(" --import-profile=" + QuoteArgument(destinationPath));
@@ -150,9 +150,9 @@ namespace RemoteDesktopManager.AddOn
                     // the new profile before it is read again.
                     Process.Start(startInfo)?.WaitForExit();
                 }
-                catch (Exception _)
+                catch (Exception ex)
                 {
-                    LogManager.LogSilentErrorWithoutErrorHandling(_);
+                    LogManager.LogSilentErrorWithoutErrorHandling(ex);
                     return null;
                 }
 
@@ -166,9 +166,9 @@ namespace RemoteDesktopManager.AddOn
                     {
                         File.Delete(destinationPath);
                     }
-                    catch (Exception _)
+                    catch (Exception ex)
                     {
-                        LogManager.LogSilentErrorWithoutErrorHandling(_);
+                        LogManager.LogSilentErrorWithoutErrorHandling(ex);
                     }
                 }
 
@@ -234,9 +234,9 @@ namespace RemoteDesktopManager.AddOn
             {
                 content = FileUtils.ReadAllText(Path.GetFullPath(configurationPath));
             }
-            catch (Exception _)
+            catch (Exception ex)
             {
-                LogManager.LogSilentErrorWithoutErrorHandling(_);
+                LogManager.LogSilentErrorWithoutErrorHandling(ex);
                 return string.Empty;
             }
 
@@ -265,11 +265,11 @@ namespace RemoteDesktopManager.AddOn
             {
                 // Every profile entry is a keyed property, so First gets the profile object
                 // itself.
-                var item1 = item.First;
+                var profile = item.First;
 
-                var profileName = item1?["profileDisplayName"]?.Value<string>();
+                var profileName = profile?["profileDisplayName"]?.Value<string>();
 
-                var path = item1?["filePath"]?.Value<string>();
+                var path = profile?["filePath"]?.Value<string>();
 
                 // With no profile name set, the match is on file path; otherwise only the display
                 // name is compared.
@@ -288,7 +288,7 @@ namespace RemoteDesktopManager.AddOn
                     }
                 }
 
-                ret = item1?["id"]?.Value<string>() ?? string.Empty;
+                ret = profile?["id"]?.Value<string>() ?? string.Empty;
                 break;
             }
 

@@ -263,11 +263,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     return true;
                 }
 
-                var autorizedKeyUsageButCantBeLocalCA = true;
+                var onlyRevocationCheckIssues = true;
 
                 foreach (X509ChainStatus x509ChainStatus in chain.ChainStatus)
                 {
-                    if (!autorizedKeyUsageButCantBeLocalCA)
+                    if (!onlyRevocationCheckIssues)
                     {
                         break;
                     }
@@ -280,11 +280,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                     if (!revocationCheckIssue)
                     {
-                        autorizedKeyUsageButCantBeLocalCA = false;
+                        onlyRevocationCheckIssues = false;
                     }
                 }
 
-                if (autorizedKeyUsageButCantBeLocalCA)
+                if (onlyRevocationCheckIssues)
                 {
                     return true;
                 }
@@ -308,16 +308,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
             LogManager.LogDebug(DiagnoseCertificate(new X509Certificate2Collection(certificate), chain));
         }
 
-        private static event EventHandler applicationclosing;
+        private static event EventHandler applicationClosing;
         public static event EventHandler ApplicationClosing
         {
             add
             {
-                applicationclosing += value;
+                applicationClosing += value;
             }
             remove
             {
-                applicationclosing -= value;
+                applicationClosing -= value;
             }
         }
 

@@ -134,7 +134,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             if (playList == null) return;
 
-            Connection firstConnection = null;
+            Connection lastConnection = null;
             // With checkDataSource false, entries from every data source are used, not just the
             // current one.
             foreach (var connectionPlayListItem in playList.List)
@@ -187,9 +187,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                                         ExecuteMacroScriptMode.SpecificAction, false, false);
                                 }
 
-                                // Despite its name this holds the last connection opened, since it
-                                // is overwritten on every pass.
-                                firstConnection = connection;
+                                lastConnection = connection;
                                 if (connection.Groups.Length > 1) UIService.RefreshView();
 
                                 UIService.Sleep(playList.WaitTime);
@@ -199,8 +197,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             UIService.RefreshView();
 
-            if (firstConnection != null && firstConnection.Groups.Length > 1)
-                UIService.FrmMain.SelectConnection(firstConnection);
+            if (lastConnection != null && lastConnection.Groups.Length > 1)
+                UIService.FrmMain.SelectConnection(lastConnection);
         }
 
         public static ConnectionPlayList GetPlayList(string name)
@@ -376,17 +374,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void SaveOpenedConnections()
         {
-            var embeddedConnectionsConnecteds = EmbeddedViewService.EmbeddedConnectionsConnected;
+            var embeddedConnections = EmbeddedViewService.EmbeddedConnectionsConnected;
             // With no embedded connections open, the last-opened file is removed so nothing is
             // reopened at next start.
-            if (embeddedConnectionsConnecteds.Length == 0)
+            if (embeddedConnections.Length == 0)
             {
                 DeletePlayList(LastOpenedTabPlayListName);
                 return;
             }
 
             var list = new List<ConnectionPlayListItem>();
-            foreach (var connected in embeddedConnectionsConnecteds)
+            foreach (var connected in embeddedConnections)
                 if (connected.Connection != null)
                     list.Add(new ConnectionPlayListItem(connected.Connection.DataSourceID,
                         connected.Connection.ID, connected.OpenConnectionMode,
@@ -498,7 +496,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var isFirstLoop = openedPlayLists.Count < 1;
             openedPlayLists.Add(playList);
 
-            Connection firstConnection = null;
+            Connection lastConnection = null;
             foreach (var connectionPlayListItem in playList.List)
             {
                 // With checkDataSource true, entries from other data sources are skipped.
@@ -553,7 +551,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     ConnectionManager.OpenConnection(connection, conParameters);
                 }
 
-                firstConnection = connection;
+                lastConnection = connection;
                 if (connection.Groups.Length > 1) UIService.RefreshView();
 
                 UIService.Sleep(playList.WaitTime);
@@ -564,7 +562,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (isFirstLoop)
                 openedPlayLists.Clear();
 
-            return firstConnection;
+            return lastConnection;
         }
 
         private static Connection ExecuteAgainstOpened(ConnectionPlayList playList)

@@ -174,11 +174,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         private static IEnumerable<string> GetGPUs()
         {
-            var i = IOServiceMatching("IOPCIDevice");
+            var matching = IOServiceMatching("IOPCIDevice");
             IntPtr iter;
 
             // A nonzero kern_return stops the sequence with no results.
-            if (IOServiceGetMatchingServices(IntPtr.Zero, i, out iter) != 0)
+            if (IOServiceGetMatchingServices(IntPtr.Zero, matching, out iter) != 0)
             {
                 // The sequence is lazy; IOKit objects are released only when it is fully
                 // enumerated.
@@ -298,11 +298,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             var size = Marshal.AllocHGlobal(IntPtr.Size);
             GetSystemProperty(property, IntPtr.Zero, size, IntPtr.Zero, 0);
-            var _size = (int)Marshal.ReadIntPtr(size);
-            var pointer = Marshal.AllocHGlobal(_size);
+            var length = (int)Marshal.ReadIntPtr(size);
+            var pointer = Marshal.AllocHGlobal(length);
             GetSystemProperty(property, pointer, size, IntPtr.Zero, 0);
-            var buffer = new byte[_size];
-            Marshal.Copy(pointer, buffer, 0, _size);
+            var buffer = new byte[length];
+            Marshal.Copy(pointer, buffer, 0, length);
             Marshal.FreeHGlobal(pointer);
             Marshal.FreeHGlobal(size);
 
