@@ -80,7 +80,7 @@ namespace FreeRDPSandboxed
             {
                 session.Disconnect();
             }
-            NSApplication.SharedApplication.Terminate((NSObject)null);
+            NSApplication.SharedApplication.Terminate(null);
         }
     }
 }

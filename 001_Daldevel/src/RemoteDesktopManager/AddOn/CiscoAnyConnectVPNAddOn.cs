@@ -159,9 +159,7 @@ namespace RemoteDesktopManager.AddOn
                 }
             }
         
-            Process process = Process.Start(new ProcessStartInfo(appPath, arg.ToString()) { WindowStyle = ProcessWindowStyle.Normal, UseShellExecute = true });
-
-            return process;
+            return Process.Start(new ProcessStartInfo(appPath, arg.ToString()) { WindowStyle = ProcessWindowStyle.Normal, UseShellExecute = true });
         }
 
         public static void SendSecondPasswordGetSMSCode(CiscoAnyConnectVPNConfiguration configuration, Process process)

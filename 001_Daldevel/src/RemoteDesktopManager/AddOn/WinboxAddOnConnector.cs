@@ -59,7 +59,7 @@ namespace RemoteDesktopManager.AddOn
             Process.Start(exe, args.ToString());
 
             // No process is tracked; WinBox runs apart from the session.
-            return new ExternalConnectionAddOnResult((Process)null);
+            return new ExternalConnectionAddOnResult(null);
         }
 
         public override ISessionEditorUserControl CreateEditor()

@@ -106,8 +106,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             DesignMode = false;
 
-            var currentDomain = AppDomain.CurrentDomain;
-
             EnsureApplicationCurrentDirectory();
 
             ZipHelper.OnLogException += new ZipHelper.LogExceptionHandler(ex => LogManager.LogSilentErrorWithoutErrorHandling(ex));

@@ -131,9 +131,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 for (int i = 0; i < connectionsCopy.Count; i++)
                 {
-                    Connection conn = connectionsCopy[i];
-                    conn = VariableManager.ApplyVariables(false, false, conn, 0);
-                    connectionsCopy[i] = conn;
+                    connectionsCopy[i] = VariableManager.ApplyVariables(false, false, connectionsCopy[i], 0);
                 }
             }
 

@@ -610,10 +610,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             // The returned connection is the last multi-session entry looked up again by ID from
             // the data source, not one of the clones that were opened.
-            var conn = EngineCurrencyManager.DataSourceEngine.FindConnection(
+            return EngineCurrencyManager.DataSourceEngine.FindConnection(
                 openedConnections.Last().ConnectionID);
-
-            return conn;
         }
 
 
